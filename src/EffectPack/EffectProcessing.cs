@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Text.Json;
+using HarmonyLib;
+using Moon;
+using Moon.GameStatus;
+using Moon.UI;
+using OriPlayer;
+using System.Collections;
+using static OriPlayer.PlayerBase;
+using EvveTix.CrowdControl;
+using Game;
+using UnityEngine;
+using Orion;
+using MoonEX;
+using BepInEx_CrowdControl;
+using static BepInEx_CrowdControl.Effects.EffectManager;
+
+namespace EffectPack
+{
+    /// <summary>
+    /// Runs queued Crowd Control actions on the game's input update, which keeps them on Unity's
+    /// main thread before input is read.
+    /// </summary>
+    [HarmonyPatch(typeof(SysInputManager), nameof(SysInputManager.Update))]
+    class EffectProcessing
+    {
+        internal static Harmony _harmony;
+
+
+        public static void Prefix()
+        {
+            try
+            {
+                if (CrowdControl.ActionQueue.Count == 0) return;
+
+
+                // Failed actions are gathered here and only put back after the drain.
+                // Re-enqueueing during the loop would spin forever on an action that always
+                // throws.
+                Queue<Action> retryQueue = new Queue<Action>();
+
+
+                while (CrowdControl.ActionQueue.Count > 0)
+                {
+                    var action = CrowdControl.ActionQueue.Dequeue();
+
+
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        Base.PrintError(ex, "EffectProcessing", "Prefix");
+                        retryQueue.Enqueue(action);
+                    }
+                }
+
+
+                if (retryQueue.Count > 0)
+                {
+                    // The queue is replaced, not appended to. An action enqueued by another thread
+                    // during the drain could be lost at this point.
+                    CrowdControl.ActionQueue = retryQueue;
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvveTix.CrowdControl
+{
+    /// <summary>
+    /// With no members, this serializes as an empty JSON object.
+    /// </summary>
+    public class JSONPing
+    {
+
+    }
+}
