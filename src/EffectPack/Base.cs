@@ -1,22 +1,18 @@
 using System;
 using System.Threading;
 using System.Runtime.CompilerServices;
-using ArzestLib;
 using BepInEx.Logging;
-using Architector.Behaviour;
-using Architector.Core.Experimental;
 using HarmonyLib;
 using OriBonusGame;
-using OriChar;
 using OriData;
 using OriEvent;
 using OriGmk;
 using OriPlayer;
+using Moon;
 using Moon.Scene;
 using Orion;
 using Orion.ARZ_ADX;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using System.Linq;
 using EvveTix.CrowdControl;
@@ -144,11 +140,13 @@ internal static class Base
 		CooldownRestart = false;
 	}
 
+	public const string LightBlue = "38;2;173;216;230m";
+
 	/// <summary>
 	/// Wraps the text in an ANSI color escape for the console; colorStr must carry its own trailing
 	/// "m", as in "38;2;204;0;0m". With IsNoColorSet the text is returned unchanged.
 	/// </summary>
-	public static string SetColor(this string input, string colorStr) => !IsNoColorSet ? $"\x1b[{colorStr}{input}\x1b[0m" : input;
+	public static string SetColor(this string input, string colorStr = LightBlue) => !IsNoColorSet ? $"\x1b[{colorStr}{input}\x1b[0m" : input;
 
 	public static void PrintError(Exception ex, string effectName, [CallerMemberName] string method = "") => Logger.LogError((object)$"{effectName}: Effect at ({method}) encountered a error: {ex.Message}".SetColor("38;2;204;0;0m"));
 

@@ -1,21 +1,16 @@
 using System;
 using Moon;
 using arz.input;
-using arz.audio;
 using EvveTix.CrowdControl;
 using BepInEx_CrowdControl.Effects.Data;
 using BepInEx_CrowdControl.Effects;
 using Orion;
-using Game;
 using UnityEngine;
 using OriUnit;
 using OriColli;
 using OriPlayer;
 using static OriPlayer.PlayerBase;
-using Moon.GameStatus;
 using System.Text.Json;
-using Moon.UI;
-using MoonEX;
 
 namespace EffectPack
 {

@@ -5,7 +5,7 @@ using Orion;
 using OriColli;
 using OriPlayer;
 using OriUnit;
-using arz.input.PlatformPad;
+using static arz.input.PlatformPad;
 using System.Collections;
 using UnityEngine;
 using EvveTix.CrowdControl;

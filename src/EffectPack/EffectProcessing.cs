@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Text.Json;
 using HarmonyLib;
 using Moon;
-using Moon.GameStatus;
-using Moon.UI;
 using OriPlayer;
 using System.Collections;
 using static OriPlayer.PlayerBase;
 using EvveTix.CrowdControl;
-using Game;
 using UnityEngine;
 using Orion;
-using MoonEX;
 using BepInEx_CrowdControl;
 using static BepInEx_CrowdControl.Effects.EffectManager;
 

@@ -1,15 +1,11 @@
 using System.Text.Json;
 using HarmonyLib;
 using Moon;
-using Moon.GameStatus;
-using Moon.UI;
 using OriPlayer;
 using static OriPlayer.PlayerBase;
 using EvveTix.CrowdControl;
-using Game;
 using UnityEngine;
 using Orion;
-using MoonEX;
 using BepInEx_CrowdControl;
 using static BepInEx_CrowdControl.Effects.EffectManager;
 

@@ -9,11 +9,7 @@ using Orion;
 using OriPlayer;
 using UnityEngine;
 using static Orion.GameSceneControllerBase;
-using EvveTix.CrowdControl.Definition;
-using OriPlayer.Effect;
 using OriColli;
-using OriUnit.Constant;
-using OriDef;
 using System.Runtime.CompilerServices;
 
 namespace EffectPack

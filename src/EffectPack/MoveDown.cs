@@ -8,7 +8,6 @@ using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Orion;
 using OriPlayer;
 using UnityEngine;
-using OriDef;
 
 namespace EffectPack
 {

@@ -1,9 +1,7 @@
-using BepInEx_CrowdControl.Classes;
 using BepInEx_CrowdControl.Effects;
 using BepInEx_CrowdControl.Effects.Data;
 using Moon;
 using Orion;
-using Utilities;
 using EvveTix.CrowdControl;
 using static OriPlayer.PlayerBase;
 

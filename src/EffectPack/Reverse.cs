@@ -1,11 +1,9 @@
-using BepInEx_CrowdControl.Classes;
 using BepInEx_CrowdControl.Effects;
 using BepInEx_CrowdControl.Effects.Data;
 using Moon;
 using Orion;
 using OriColli;
 using OriPlayer;
-using Utilities;
 using EvveTix.CrowdControl;
 using static OriPlayer.PlayerBase;
 

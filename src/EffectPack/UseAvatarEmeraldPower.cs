@@ -36,7 +36,7 @@ namespace EffectPack
             // Exceptions are logged under this effect's name and returned as Retry.
             try
             {
-                return UseEmeraldPowerBase.Apply(emerald: 1);
+                return UseEmeraldPowerBase.Apply(emeraldPower: 1);
             }
             catch (Exception e)
             {
@@ -69,7 +69,7 @@ namespace EffectPack
         {
             try
             {
-                return UseEmeraldPowerBase.Apply(emerald: 2);
+                return UseEmeraldPowerBase.Apply(emeraldPower: 2);
             }
             catch (Exception e)
             {

@@ -1,0 +1,29 @@
+using System.Diagnostics;
+
+namespace EvveTix.CrowdControl
+{
+    /// <summary>
+    /// One request for an effect, handed to the effect when it runs.
+    /// </summary>
+    public class CCEffectInstance
+    {
+        public CCEffectInstance(CCEffectBase effect, JSONProgramGet request)
+        {
+            Effect = effect;
+            Request = request;
+        }
+
+        public CCEffectBase Effect { get; }
+
+        public JSONProgramGet Request { get; }
+
+        public uint ID => Request.m_id;
+
+        /// <summary>
+        /// Seconds since the effect started; a timed effect ends when this reaches its Duration.
+        /// </summary>
+        public float Elapsed => (float)_clock.Elapsed.TotalSeconds;
+
+        private readonly Stopwatch _clock = Stopwatch.StartNew();
+    }
+}
