@@ -85,6 +85,11 @@ public sealed class GameFixture : IDisposable
     public JsonElement Request(string code) => Answer(Send(code));
 
     /// <summary>
+    /// The status a Start request for the effect is answered with.
+    /// </summary>
+    public EffectStatus Status(string code) => (EffectStatus)Request(code).GetProperty("status").GetUInt32();
+
+    /// <summary>
     /// Steps frames until a message for this request id arrives.
     /// </summary>
     public JsonElement Answer(uint id, int frames = 200)

@@ -23,9 +23,9 @@ namespace GameStandIn
         /// <summary>
         /// Loads a scene. A level gets its controller with the players, its managers, ground, a
         /// round bumper and an enemy; a side stage is loaded over the level; anything else is a
-        /// menu.
+        /// menu. The players' characters are Sonic, Tails, Knuckles, Amy unless named.
         /// </summary>
-        public static void LoadScene(string name, int players = 1)
+        public static void LoadScene(string name, int players = 1, int[] charaIDs = null)
         {
             Boot();
             bool sideStage = SideStages.Any(name.StartsWith);
@@ -34,7 +34,7 @@ namespace GameStandIn
                 UnityEngine.Object.UnloadScene();
                 Scene_Manager.LoadedScenes.Clear();
                 if (Levels.Any(name.StartsWith))
-                    BuildLevel(name, players);
+                    BuildLevel(name, charaIDs ?? Enumerable.Range(0, players).Select(i => i % 5).ToArray());
             }
             Scene_Manager.SceneLoaded(new Scene(name));
         }
@@ -85,7 +85,7 @@ namespace GameStandIn
                 UnityEngine.Object.DontDestroyOnLoad(manager);
         }
 
-        private static void BuildLevel(string name, int players)
+        private static void BuildLevel(string name, int[] charaIDs)
         {
             var level = new GameObject(name);
             level.AddComponent<SysPauseManager>();
@@ -100,10 +100,10 @@ namespace GameStandIn
             var controller = level.AddComponent<GameSceneController>();
             controller.sceneName = name;
             controller.actEventEpilogue = new GameObject("ActEventEpilogue").AddComponent<GameSceneActEventEpilogue>();
-            controller.PassingData.UserControlDatas = Enumerable.Range(0, players).Select(i => new GameSceneController.UserControlData { CharaID = i % 5 }).ToArray();
-            for (int i = 0; i < players; i++)
+            controller.PassingData.UserControlDatas = charaIDs.Select(id => new GameSceneController.UserControlData { CharaID = id }).ToArray();
+            for (int i = 0; i < charaIDs.Length; i++)
             {
-                var player = PlayerMain2D.Create(i, (PlayerBase.EPlayerType)(i % 5), new Vector3(-i, 0, 0));
+                var player = PlayerMain2D.Create(i, (PlayerBase.EPlayerType)charaIDs[i], new Vector3(-i, 0, 0));
                 controller.activeGamePlayerNameList.Add(player.name + ".prefab");
                 controller.AddPlayer(player);
             }

@@ -144,6 +144,7 @@ namespace OriPlayer
 
         private const EActionIndex NoAction = (EActionIndex)(-1);
         private const float Gravity = 30f;
+        private const float Friction = 5f;
 
         public int playerID;
         public EPlayerType playerType;
@@ -318,6 +319,8 @@ namespace OriPlayer
             position.y += VelocityY * dt;
             if (!IsOnGround)
                 VelocityY -= Gravity * dt;
+            else if (pad.analogL.x == 0)
+                VelocityX = Math.Sign(VelocityX) * Math.Max(0, Math.Abs(VelocityX) - Friction * dt);
             if (!IsOnGround && position.y <= groundY && VelocityY <= 0)
             {
                 position.y = groundY;

@@ -1,6 +1,7 @@
 // Stand-in for the game's Orion namespace: the act's scene controller, its managers and UI, held
 // as plain state that the effects and the plug-in's hooks read and change.
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using GameStandIn;
 using Moon;
@@ -61,13 +62,13 @@ namespace Orion
         public bool IsSeamlessAct() => sceneName.Contains("_Act1");
 
         /// <summary>
-        /// Starts the current act over with the same players.
+        /// Starts the current act over with the characters the passing data names.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ReStart(DB_TransitionsEachTimeDefine.EAnimType animType = DB_TransitionsEachTimeDefine.EAnimType.Fade)
         {
             var controller = GameSceneController.Instance;
-            GameLoop.LoadScene(controller.sceneName, controller.PassingData.UserControlDatas.Length);
+            GameLoop.LoadScene(controller.sceneName, charaIDs: controller.PassingData.UserControlDatas.Select(data => data.CharaID).ToArray());
         }
     }
 
