@@ -51,8 +51,8 @@ public sealed class GameFixture : IDisposable
     }
 
     /// <summary>
-    /// A fresh act whose first two seconds have passed, with the plug-in's lasting flags
-    /// cleared.
+    /// A fresh act, reached through a menu as in the game, whose first two seconds have passed,
+    /// with the plug-in's lasting flags cleared.
     /// </summary>
     public GameSceneController Load(string scene = "Zone01_Act1", int players = 1)
     {
@@ -64,6 +64,7 @@ public sealed class GameFixture : IDisposable
         Base.IsSonicRushModDetected = false;
         Base.ActiveButtonEffects = 0;
         Base.ActiveMovementEffects = 0;
+        GameLoop.LoadScene("Title");
         GameLoop.LoadScene(scene, players);
         GameLoop.Frame(2.1f);
         Drain();

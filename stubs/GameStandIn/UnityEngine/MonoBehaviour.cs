@@ -24,23 +24,30 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal static readonly List<Coroutine> Running = new List<Coroutine>();
+        private static int _frame;
 
         private readonly MonoBehaviour _owner;
         private readonly Il2CppSystem.Collections.IEnumerator _routine;
+        private readonly int _startFrame;
 
         internal Coroutine(MonoBehaviour owner, Il2CppSystem.Collections.IEnumerator routine)
         {
             _owner = owner;
             _routine = routine;
+            _startFrame = _frame;
         }
 
         /// <summary>
-        /// Advances every coroutine whose wait is over; one whose object is gone stops.
+        /// Advances every coroutine whose wait is over, from the frame after it started; one
+        /// whose object is gone stops.
         /// </summary>
         internal static void StepAll()
         {
+            int frame = _frame++;
             foreach (var coroutine in Running.ToArray())
             {
+                if (coroutine._startFrame == frame)
+                    continue;
                 if (!coroutine._owner || (coroutine._routine.Current is WaitForSecondsRealtime wait && !wait.IsOver))
                 {
                     if (!coroutine._owner)
