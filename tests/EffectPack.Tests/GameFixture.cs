@@ -91,16 +91,17 @@ public sealed class GameFixture : IDisposable
     public EffectStatus Status(string code) => (EffectStatus)Request(code).GetProperty("status").GetUInt32();
 
     /// <summary>
-    /// Steps frames until a message for this request id arrives.
+    /// Steps frames until an answer to this request id (with this status, if named) arrives.
     /// </summary>
-    public JsonElement Answer(uint id, int frames = 200)
+    public JsonElement Answer(uint id, EffectStatus? status = null, int frames = 200)
     {
         for (int i = 0; i < frames; i++)
         {
             GameLoop.Frame();
             while (Receive() is { } message)
             {
-                if (message.GetProperty("id").GetUInt32() == id && message.GetProperty("type").GetUInt32() == 0)
+                if (message.GetProperty("id").GetUInt32() == id && message.GetProperty("type").GetUInt32() == 0
+                    && (status is null || message.GetProperty("status").GetUInt32() == (uint)status))
                     return message;
             }
         }
