@@ -41,8 +41,9 @@ internal class ChangeCharacterAmy : MLCC_Effect
             case EffectStatus.NotVisible:
             case EffectStatus.NotSelectable:
             {
-                // The detected mod keeps the effect hidden even when CanBeRan passes.
-                if (CanBeRan() && !Base.IsSonicRushModDetected)
+                // The detected mod, a pixel form and the goal keep the effect hidden even when
+                // CanBeRan passes.
+                if (CanBeRan() && !Base.IsSonicRushModDetected && !Base.InCyberPixelP1 && !Base.IsLevelCompleted)
                 {
                     CrowdControl.instance.SendJSON(new JSONProgramSend(DataAttribute.ID, 0, ResponseType.EffectStatus, EffectStatus.Visible));
                     CurrentMenuState = EffectStatus.Visible;
