@@ -22,8 +22,8 @@ namespace GameStandIn
 
         /// <summary>
         /// Loads a scene. A level gets its controller with the players, its managers, ground, a
-        /// round bumper and an enemy; a side stage is loaded over the level; anything else is a
-        /// menu. The players' characters are Sonic, Tails, Knuckles, Amy unless named.
+        /// round bumper and an enemy; a side stage is loaded over the level, and unloaded when
+        /// another scene replaces them; anything else is a menu. The players' characters are Sonic, Tails, Knuckles, Amy unless named.
         /// </summary>
         public static void LoadScene(string name, int players = 1, int[] charaIDs = null)
         {
@@ -31,6 +31,8 @@ namespace GameStandIn
             bool sideStage = SideStages.Any(name.StartsWith);
             if (!sideStage)
             {
+                foreach (var loaded in Scene_Manager.LoadedScenes.Where(loaded => SideStages.Any(loaded.StartsWith)).ToList())
+                    UnloadSideStage(loaded);
                 UnityEngine.Object.UnloadScene();
                 Scene_Manager.LoadedScenes.Clear();
                 if (Levels.Any(name.StartsWith))
