@@ -286,6 +286,19 @@ public class ActFlowTests(GameFixture game)
     }
 
     [Fact]
+    public void TheRestartCooldownEndsFiveSecondsLater()
+    {
+        game.Load();
+
+        GameSceneControllerBase.ReStart();
+        System.Threading.Thread.Sleep(4500);
+        Assert.True(Base.CooldownRestart);
+        for (int wait = 0; wait < 300 && Base.CooldownRestart; wait++)
+            System.Threading.Thread.Sleep(10);
+        Assert.False(Base.CooldownRestart);
+    }
+
+    [Fact]
     public void RestartIsRefusedWhileUnsafe()
     {
         var controller = game.Load();
