@@ -21,7 +21,7 @@ public class ConnectionTests(GameFixture game)
     /// <summary>
     /// The menu states sent for the effect while the frames run.
     /// </summary>
-    private List<EffectStatus> MenuStates(string code, int frames = 6)
+    private List<EffectStatus> MenuStates(string code, int frames = 12)
     {
         var states = new List<EffectStatus>();
         for (int i = 0; i < frames; i++)
