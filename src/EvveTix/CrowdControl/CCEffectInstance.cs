@@ -7,13 +7,10 @@ namespace EvveTix.CrowdControl
     /// </summary>
     public class CCEffectInstance
     {
-        public CCEffectInstance(CCEffectBase effect, JSONProgramGet request)
+        public CCEffectInstance(JSONProgramGet request)
         {
-            Effect = effect;
             Request = request;
         }
-
-        public CCEffectBase Effect { get; }
 
         public JSONProgramGet Request { get; }
 

@@ -31,8 +31,6 @@ namespace EvveTix.CrowdControl
 
         public Dictionary<string, CCEffectBase> effectsByID = new Dictionary<string, CCEffectBase>();
 
-        public bool IsConnected => _socket is { Connected: true };
-
         private static readonly JsonSerializerOptions ReadOptions = new JsonSerializerOptions { IncludeFields = true };
         private static readonly MyJsonContext WriteContext = new MyJsonContext(new JsonSerializerOptions { IncludeFields = true });
         private readonly object _sendLock = new object();
@@ -144,7 +142,7 @@ namespace EvveTix.CrowdControl
                         SendJSON(new JSONProgramSend(request.m_code, request.m_id, ResponseType.EffectRequest, EffectStatus.Unavailable));
                         break;
                     }
-                    Enqueue(() => effect.Trigger(new CCEffectInstance(effect, request)));
+                    Enqueue(() => effect.Trigger(new CCEffectInstance(request)));
                     break;
                 case JSONProgramGet.JSONProgramGetType.Stop:
                     if (effectsByID.TryGetValue(request.m_code, out var running))

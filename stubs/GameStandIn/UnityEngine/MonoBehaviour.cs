@@ -17,11 +17,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal static readonly List<Coroutine> Running = new List<Coroutine>();
         private static int _frame;
@@ -60,11 +56,7 @@ namespace UnityEngine
         }
     }
 
-    public class CustomYieldInstruction
-    {
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public class WaitForSecondsRealtime
     {
         private readonly double _until;
 

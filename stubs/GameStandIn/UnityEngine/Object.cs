@@ -16,7 +16,6 @@ namespace UnityEngine
     public enum FindObjectsSortMode
     {
         None,
-        InstanceID,
     }
 
     public class Object : Il2CppSystem.Object
@@ -118,8 +117,6 @@ namespace UnityEngine
             components.Add(component);
             return component;
         }
-
-        public T GetComponent<T>() where T : Component => components.OfType<T>().FirstOrDefault();
 
         internal override Object Copy()
         {
