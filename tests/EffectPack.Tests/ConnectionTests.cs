@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
+using System.Threading;
 using EffectPack;
 using EvveTix.CrowdControl;
 using GameStandIn;
@@ -116,6 +117,37 @@ public class ConnectionTests(GameFixture game)
     }
 
     [Fact]
+    public void AReconnectInABattleStageSendsNotVisibleAgain()
+    {
+        game.Load();
+        GameLoop.LoadScene("BattleRoyal_01", 2);
+        MenuStates("ChangeCharacterAmy");
+
+        game.App.Close();
+        game.Accept();
+
+        Assert.Equal([NotVisible], MenuStates("ChangeCharacterAmy"));
+    }
+
+    [Fact]
+    public void ATimedEffectEndsWhileTheAppIsAway()
+    {
+        game.Load();
+        Assert.Equal(Success, game.Status("DisableControls"));
+
+        game.CloseApp();
+        for (int i = 0; i < 80 && Base.IsInputBlocked; i++)
+        {
+            Thread.Sleep(50);
+            GameLoop.Frame();
+        }
+        bool blocked = Base.IsInputBlocked;
+        game.Accept();
+
+        Assert.False(blocked);
+    }
+
+    [Fact]
     public void TheAmyMenuEntryHidesInBattleModeAndShowsAgainInALevel()
     {
         game.Load();
@@ -200,6 +232,12 @@ public class DataHelperTests
 
         Assert.Equal("{\"sub\":\"ab\"}", login.DecodeToken());
         Assert.Throws<IndexOutOfRangeException>(() => new JSONLoginSuccess { m_token = "nodot" }.DecodeToken());
+    }
+
+    [Fact]
+    public void AUrlSafeLoginTokenPayloadIsDecoded()
+    {
+        Assert.Equal("{\"n\":\"??>\"}", new JSONLoginSuccess { m_token = "h.eyJuIjoiPz8-In0.s" }.DecodeToken());
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace EffectPack.Tests;
 /// </summary>
 public sealed class GameFixture : IDisposable
 {
-    private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+    private TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
     private readonly List<byte> _pending = new List<byte>();
     private Socket _app;
     private uint _nextId = 1;
@@ -40,6 +40,7 @@ public sealed class GameFixture : IDisposable
     /// </summary>
     public void Accept()
     {
+        _listener.Start();
         var accept = _listener.AcceptSocketAsync();
         if (!accept.Wait(TimeSpan.FromSeconds(10)))
             throw new TimeoutException("the plug-in did not connect");
@@ -48,6 +49,17 @@ public sealed class GameFixture : IDisposable
         _pending.Clear();
         for (int i = 0; i < 5; i++)
             GameLoop.Frame();
+    }
+
+    /// <summary>
+    /// Closes the app and stops listening, as when the app is closed; Accept starts it again.
+    /// </summary>
+    public void CloseApp()
+    {
+        _app.Close();
+        var endpoint = (IPEndPoint)_listener.LocalEndpoint;
+        _listener.Stop();
+        _listener = new TcpListener(endpoint);
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace EvveTix.CrowdControl
         public virtual void Stop(uint id) { }
 
         /// <summary>
-        /// Called once per update while connected.
+        /// Called once per update, connected or not.
         /// </summary>
         public virtual void Tick() => UpdateMenuState();
 

@@ -36,6 +36,7 @@ namespace EvveTix.CrowdControl
         private readonly object _sendLock = new object();
         private Socket _socket;
         private int _tickQueued;
+        private Timer _tickTimer;
 
         public CrowdControl()
         {
@@ -45,6 +46,20 @@ namespace EvveTix.CrowdControl
         public void Connect()
         {
             new Thread(Run) { IsBackground = true, Name = "CrowdControl" }.Start();
+            // One update at a time is queued for the main thread, connected or not, so timed
+            // effects end while the app is away.
+            _tickTimer = new Timer(_ =>
+            {
+                if (Interlocked.Exchange(ref _tickQueued, 1) == 0)
+                {
+                    Enqueue(() =>
+                    {
+                        _tickQueued = 0;
+                        foreach (var effect in effectsByID.Values)
+                            effect.Tick();
+                    });
+                }
+            }, null, 0, 50);
         }
 
         public void SendJSON(JSONProgramSend message)
@@ -73,7 +88,11 @@ namespace EvveTix.CrowdControl
                     Enqueue(() =>
                     {
                         foreach (var effect in effectsByID.Values)
+                        {
+                            // A new app knows no menu state yet: the next update tells it again.
+                            effect.CurrentMenuState = EffectStatus.Visible;
                             effect.OnConnected();
+                        }
                     });
                     Read(socket);
                 }
@@ -104,17 +123,6 @@ namespace EvveTix.CrowdControl
                         Handle(Encoding.UTF8.GetString(message.ToArray()));
                         message.Clear();
                     }
-                }
-
-                // One update at a time is queued for the main thread while connected.
-                if (Interlocked.Exchange(ref _tickQueued, 1) == 0)
-                {
-                    Enqueue(() =>
-                    {
-                        _tickQueued = 0;
-                        foreach (var effect in effectsByID.Values)
-                            effect.Tick();
-                    });
                 }
             }
         }

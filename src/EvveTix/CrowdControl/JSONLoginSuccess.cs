@@ -10,7 +10,9 @@ namespace EvveTix.CrowdControl
             // Only the second dot-separated part is decoded; a token with no dot throws here.
             var payloads = m_token.Split(".");
 
-            // Base64 length must be a multiple of four, e.g. 22 characters get two '='.
+            // The payload is URL-safe base64 ('-' and '_' for '+' and '/'), and base64 length must
+            // be a multiple of four, e.g. 22 characters get two '='.
+            payloads[1] = payloads[1].Replace('-', '+').Replace('_', '/');
             while(payloads[1].Length % 4 > 0)
             {
                 payloads[1] += "=";
