@@ -108,21 +108,18 @@ namespace EvveTix.CrowdControl
             var message = new List<byte>();
             while (true)
             {
-                if (socket.Poll(50_000, SelectMode.SelectRead))
+                int read = socket.Receive(buffer);
+                if (read == 0)
+                    return;
+                for (int i = 0; i < read; i++)
                 {
-                    int read = socket.Receive(buffer);
-                    if (read == 0)
-                        return;
-                    for (int i = 0; i < read; i++)
+                    if (buffer[i] != 0)
                     {
-                        if (buffer[i] != 0)
-                        {
-                            message.Add(buffer[i]);
-                            continue;
-                        }
-                        Handle(Encoding.UTF8.GetString(message.ToArray()));
-                        message.Clear();
+                        message.Add(buffer[i]);
+                        continue;
                     }
+                    Handle(Encoding.UTF8.GetString(message.ToArray()));
+                    message.Clear();
                 }
             }
         }
