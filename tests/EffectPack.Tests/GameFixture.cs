@@ -47,6 +47,9 @@ public sealed class GameFixture : IDisposable
         _app = accept.Result;
         _app.ReceiveTimeout = 50;
         _pending.Clear();
+        // The reader answers a KeepAlive only after the connect step is queued.
+        SendRaw("{\"id\":0,\"type\":255}");
+        for (int i = 0; i < 200 && Receive() is null; i++) { }
         for (int i = 0; i < 5; i++)
             GameLoop.Frame();
     }

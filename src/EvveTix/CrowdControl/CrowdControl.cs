@@ -36,7 +36,6 @@ namespace EvveTix.CrowdControl
         private readonly object _sendLock = new object();
         private Socket _socket;
         private int _tickQueued;
-        private Timer _tickTimer;
 
         public CrowdControl()
         {
@@ -47,19 +46,24 @@ namespace EvveTix.CrowdControl
         {
             new Thread(Run) { IsBackground = true, Name = "CrowdControl" }.Start();
             // One update at a time is queued for the main thread, connected or not, so timed
-            // effects end while the app is away.
-            _tickTimer = new Timer(_ =>
+            // effects end while the app is away. A thread of its own, as a pool timer waits
+            // whenever the pool's threads are busy.
+            new Thread(() =>
             {
-                if (Interlocked.Exchange(ref _tickQueued, 1) == 0)
+                while (true)
                 {
-                    Enqueue(() =>
+                    if (Interlocked.Exchange(ref _tickQueued, 1) == 0)
                     {
-                        _tickQueued = 0;
-                        foreach (var effect in effectsByID.Values)
-                            effect.Tick();
-                    });
+                        Enqueue(() =>
+                        {
+                            _tickQueued = 0;
+                            foreach (var effect in effectsByID.Values)
+                                effect.Tick();
+                        });
+                    }
+                    Thread.Sleep(50);
                 }
-            }, null, 0, 50);
+            }) { IsBackground = true, Name = "CrowdControl updates" }.Start();
         }
 
         public void SendJSON(JSONProgramSend message)
