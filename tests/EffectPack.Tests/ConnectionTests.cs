@@ -254,9 +254,7 @@ public class DataHelperTests
             var entry = Assert.Single(json.GetProperty("effectOverrides").EnumerateArray());
             Assert.Equal("GiveRing", entry.GetProperty("effectID").GetString());
             Assert.Equal("game", entry.GetProperty("type").GetString());
-            var overrides = (Array)messages[i].GetType().GetField("m_effectOverrides").GetValue(messages[i]);
-            var full = JsonDocument.Parse(JsonSerializer.Serialize(overrides.GetValue(0), options)).RootElement;
-            Assert.True(full.TryGetProperty(names[i], out _));
+            Assert.True(entry.TryGetProperty(names[i], out _));
         }
     }
 }

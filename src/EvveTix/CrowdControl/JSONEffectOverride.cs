@@ -24,7 +24,13 @@ namespace EvveTix.CrowdControl
         [JsonPropertyName("gamePackID")]
         public string m_gamePackID = CrowdControl.GameKey;
 
-        [JsonPropertyName("effectOverrides")]
+        [JsonIgnore]
         public JSONEffectOverrideEntry[] m_effectOverrides = new JSONEffectOverrideEntry[1];
+
+        /// <summary>
+        /// The entries as objects, so each is written as its subclass, with its own field.
+        /// </summary>
+        [JsonPropertyName("effectOverrides")]
+        public object[] EffectOverrides => m_effectOverrides;
     }
 }
