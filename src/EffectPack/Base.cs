@@ -169,12 +169,14 @@ internal static class Base
 					if (bumper.GetIl2CppType().Name != "GmkBumperRound")
 						continue;
 
+					if (Bumper != null)
+						UnityEngine.Object.Destroy(Bumper.gameObject);
 					Bumper = UnityEngine.Object.Instantiate(bumper);
 					Bumper.gameObject.SetActive(false);
 					UnityEngine.Object.DontDestroyOnLoad(Bumper);
 					Logger.LogMessage("SpawnBumper: Got Bumper object. Bumpers spawned outside this Act will be invisible!".SetColor("38;2;173;216;230m"));
 					// Only the first match is kept; a bumper captured in an earlier visit is
-					// replaced with a new one.
+					// destroyed and replaced with a new one.
 					break;
 				}
 
@@ -352,6 +354,7 @@ internal static class Base
 		else if (name.StartsWith("Zone"))
 		{
 			InLevel = true;
+			InFruitAct = false;
 			ActiveLevel = GetGameLevel(name);
 			InLevelCutscene = false;
 			IsLevelCompleted = false;

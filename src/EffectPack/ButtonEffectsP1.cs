@@ -32,6 +32,14 @@ internal class ButtonPressAPlayer1 : MLCC_TimedEffect
             // The state is checked again at start because it may have changed since the menu was
             // shown.
             if (!ShouldRun()) return EffectResult.Unavailable;
+            // As for B, X and Y, the results screen is Unavailable; a missing controller is left
+            // to ButtonPressBase, which retries.
+            var instance = GameSceneController.Instance;
+            if (instance != null && (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result))
+            {
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor("38;2;173;216;230m")}");
+                return EffectResult.Unavailable;
+            }
             return ButtonPressBase.Apply(PlatformPad.Button.A);
         }
         catch (Exception e)

@@ -12,6 +12,9 @@ namespace EffectPack
                      Morality = Morality.Evil)]
     class DisableAvatarPower : MLCC_Effect
     {
+        // Set when a player's Avatar selection or induction was cancelled during this request.
+        private bool selectionCancelled;
+
         /// <summary>
         /// Battle mode is excluded along with the special modes, so the emerald power is only
         /// removed during ordinary level play.
@@ -92,6 +95,7 @@ namespace EffectPack
 
                 // The first player whose active Avatar power is cleared ends the effect with
                 // Success; clearing only a selection or induction does not stop the loop.
+                selectionCancelled = false;
                 foreach (var player in gameSceneController.GetPlayerList())
                 {
                     if (player == null)
@@ -112,7 +116,8 @@ namespace EffectPack
                     if (playerEmeraldList == OriPlayer.PlayerBase.EEmerald.Avatar)
                     {
                         Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Avatar already disabled", "38;2;173;216;230m"));
-                        return EffectResult.Unavailable;
+                        // A cancelled selection still changed the game, so that is no refund.
+                        return selectionCancelled ? EffectResult.Success : EffectResult.Unavailable;
                     }
                 }
 
@@ -180,6 +185,7 @@ namespace EffectPack
             if (playerMain2D.ManualSelectedEmerald == OriPlayer.PlayerBase.EEmerald.Avatar)
             {
                 playerMain2D.CancelSelectedEmerald(true);
+                selectionCancelled = true;
                 Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was selected by player", "38;2;173;216;230m"));
             }
 
@@ -188,6 +194,7 @@ namespace EffectPack
                 playerMain2D.ForceResetInductionEmerald();
                 // The field is set as well as calling the reset, so both agree on ChaosEmeraldMax.
                 playerMain2D.inductionEmerald = OriPlayer.PlayerBase.EEmerald.ChaosEmeraldMax;
+                selectionCancelled = true;
                 Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was selected by game", "38;2;173;216;230m"));
             }
 

@@ -27,6 +27,9 @@ namespace EffectPack
         Morality = EvveTix.CrowdControl.Legacy.Morality.Evil)]
     class DisableBulletPower : MLCC_Effect
     {
+        // Set when a player's Bullet selection or induction was cancelled during this request.
+        bool selectionCancelled;
+
         /// <summary>
         /// Same level gate as the EndEmeraldPower effects. The effect is offered only inside a
         /// normal level, outside the story, special, bonus, warp, battle and epilogue modes.
@@ -142,6 +145,7 @@ namespace EffectPack
 
 
                 // Run disable check for every player (Player 1->4)
+                selectionCancelled = false;
                 foreach (var player in controller.GetPlayerList())
                 {
                     // The player list can contain empty slots. One slot whose power is actually
@@ -161,11 +165,13 @@ namespace EffectPack
                 foreach (var indicator in UIGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList)
                 {
                     // Only the first select UI's disable list is read. If Bullet is already
-                    // listed, a second disable would do nothing, so the viewer is refunded.
+                    // listed, a second disable would do nothing, so the viewer is refunded
+                    // unless a selection was cancelled above.
                     if (indicator == EEmerald.Bullet)
                     {
                         Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Bullet already disabled", "38;2;173;216;230m"));
-                        return EffectResult.Unavailable;
+                        // A cancelled selection still changed the game, so that is no refund.
+                        return selectionCancelled ? EffectResult.Success : EffectResult.Unavailable;
                     }
                 }
                 Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - No indicators showing disabled", "38;2;173;216;230m"));
@@ -227,12 +233,14 @@ namespace EffectPack
             if (player2D.ManualSelectedEmerald == EEmerald.Bullet)
             {
                 player2D.CancelSelectedEmerald(true);
+                selectionCancelled = true;
                 Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was selected by player", "38;2;173;216;230m"));
             }
             if (player2D.InductionEmerald == EEmerald.Bullet)
             {
                 player2D.ForceResetInductionEmerald();
                 player2D.inductionEmerald = EEmerald.StockMax;
+                selectionCancelled = true;
                 Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was selected by game", "38;2;173;216;230m"));
             }
             return false;

@@ -39,7 +39,9 @@ namespace EffectPack
 
                 while (CrowdControl.ActionQueue.Count > 0)
                 {
-                    var action = CrowdControl.ActionQueue.Dequeue();
+                    Action action;
+                    lock (CrowdControl.ActionQueue)
+                        action = CrowdControl.ActionQueue.Dequeue();
 
 
                     try
@@ -56,9 +58,11 @@ namespace EffectPack
 
                 if (retryQueue.Count > 0)
                 {
-                    // The queue is replaced, not appended to. An action enqueued by another thread
-                    // during the drain could be lost at this point.
-                    CrowdControl.ActionQueue = retryQueue;
+                    // Appended under the producers' lock, so an action enqueued by another thread
+                    // during the drain is kept.
+                    lock (CrowdControl.ActionQueue)
+                        foreach (var failed in retryQueue)
+                            CrowdControl.ActionQueue.Enqueue(failed);
                 }
             }
             catch

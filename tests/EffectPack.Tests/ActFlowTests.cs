@@ -36,6 +36,8 @@ public class ActFlowTests(GameFixture game)
     {
         game.Load("MiniAct_Zone01");
         Assert.True(Base.InFruitAct);
+        GameLoop.LoadScene("Zone01_Act1");
+        Assert.False(Base.InFruitAct);
         game.Load("BattleRoyal_01", 2);
         Assert.True(Base.InBattleMode);
         GameLoop.LoadScene("SpecialStage_01");

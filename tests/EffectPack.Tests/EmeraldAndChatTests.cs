@@ -93,6 +93,9 @@ public class EmeraldAndChatTests(GameFixture game)
         Assert.Equal(Success, game.Status("DisableAvatarPower"));
         Assert.Equal([PlayerBase.EEmerald.Avatar], Spent);
         Assert.Equal(Unavailable, game.Status("DisableAvatarPower"));
+        controller.GetPlayerID(0).ManualSelectedEmerald = PlayerBase.EEmerald.Avatar;
+        Assert.Equal(Success, game.Status("DisableAvatarPower"));
+        Assert.Equal(PlayerBase.EEmerald.ChaosEmeraldMax, controller.GetPlayerID(0).ManualSelectedEmerald);
 
         controller = game.Load();
         controller.emeraldNum = 0;
@@ -110,6 +113,9 @@ public class EmeraldAndChatTests(GameFixture game)
         Assert.Equal(PlayerBase.EEmerald.ChaosEmeraldMax, player.ManualSelectedEmerald);
         Assert.Equal(PlayerBase.EEmerald.StockMax, player.InductionEmerald);
         Assert.Equal([PlayerBase.EEmerald.Bullet], Spent);
+        player.ManualSelectedEmerald = PlayerBase.EEmerald.Bullet;
+        Assert.Equal(Success, game.Status("DisableBulletPower"));
+        Assert.Equal(PlayerBase.EEmerald.ChaosEmeraldMax, player.ManualSelectedEmerald);
 
         GameSceneController.Instance.emeraldNum = 1;
         Spent.Clear();
@@ -196,6 +202,8 @@ public class EmeraldAndChatTests(GameFixture game)
 
         game.Answer(id, Finished);
         Assert.Equal(Button.NUL, pad.button);
+        GameSceneController.Instance.isResultSequence = true;
+        Assert.Equal(Unavailable, game.Status("ButtonPressA"));
     }
 
     [Fact]

@@ -59,6 +59,17 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Takes the object away, a game object with its components.
+        /// </summary>
+        public static void Destroy(Object obj)
+        {
+            obj.destroyed = true;
+            Live.Remove(obj);
+            if (obj is GameObject gameObject)
+                gameObject.components.ForEach(Destroy);
+        }
+
+        /// <summary>
         /// The live components of type T (subclasses included), active ones only unless
         /// inactive ones are asked for.
         /// </summary>
