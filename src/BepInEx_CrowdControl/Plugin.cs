@@ -29,7 +29,7 @@ namespace BepInEx_CrowdControl
 
             var harmony = new Harmony(GUID);
             harmony.PatchAll(assembly);
-            EffectProcessing._harmony = EffectProcessing2._harmony = harmony;
+            EffectProcessing._harmony = PlayerEffectProcessing._harmony = harmony;
             // Lib.Harmony patches only the last target of a patch method that carries two; the
             // first targets are patched here.
             harmony.Patch(AccessTools.Method(typeof(PlayerMain2D), "ChangePixelPlayer"), prefix: new HarmonyMethod(typeof(Base), nameof(Base.Hook_ChangePixelPlayer)));

@@ -4,7 +4,7 @@ namespace EvveTix.CrowdControl
 {
     public class JSONEffectChangeNonPoolable : JSONEffectOverride<bool>
     {
-        public class JSONEffectPriceEntry : JSONEffectOverrideEntry
+        public class JSONEffectNonPoolableEntry : JSONEffectOverrideEntry
         {
             [JsonPropertyName("unpoolable")]
             public bool m_unPoolable;
@@ -20,7 +20,7 @@ namespace EvveTix.CrowdControl
         {
             // The base array has exactly one slot and it starts null, so the entry must exist
             // before Set is called.
-            m_effectOverrides[0] = new JSONEffectPriceEntry();
+            m_effectOverrides[0] = new JSONEffectNonPoolableEntry();
             m_effectOverrides[0].Set(effectKey, value);
         }
     }

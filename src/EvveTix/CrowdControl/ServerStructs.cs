@@ -45,10 +45,10 @@ namespace EvveTix.CrowdControl
         /// <summary>
         /// With no report args given, params yields an empty array, not null.
         /// </summary>
-        public JSONStartSession(string gamePackID, params string[] effetReportArgs)
+        public JSONStartSession(string gamePackID, params string[] effectReportArgs)
         {
             m_gamePackID = gamePackID;
-            m_effectReportArgs = effetReportArgs;
+            m_effectReportArgs = effectReportArgs;
         }
 
         [JsonPropertyName("effectReportArgs")]
@@ -71,12 +71,12 @@ namespace EvveTix.CrowdControl
 
     public class JSONRequestEffect
     {
-        public JSONRequestEffect(string gameSessionID, string effectID, params string[] paramterList)
+        public JSONRequestEffect(string gameSessionID, string effectID, params string[] parameterList)
         {
             m_gameSessionID = gameSessionID;
             m_effectID = effectID;
             m_sourceDetails = new JSONRequestSourceDetails();
-            for (int i = 0; i < paramterList.Length; i += 2)
+            for (int i = 0; i < parameterList.Length; i += 2)
             {
             }
         }

@@ -17,7 +17,7 @@ namespace EffectPack;
     Categories = ["All Players"],
     Morality = Morality.Good
 )]
-internal class GiveSpeedShoesPlayersAll : MLCC_Effect
+internal class GiveSpeedShoesPlayerAll : MLCC_Effect
 {
     public override bool CanBeRan()
     {

@@ -15,7 +15,7 @@ namespace EffectPack
     /// Patch target registered on the player update. The prefix currently has no effect.
     /// </summary>
     [HarmonyPatch(typeof(PlayerBase), nameof(PlayerBase.Update))]
-    class EffectProcessing2
+    class PlayerEffectProcessing
     {
         internal static Harmony _harmony;
 
