@@ -174,7 +174,7 @@ internal static class Base
 					Bumper = UnityEngine.Object.Instantiate(bumper);
 					Bumper.gameObject.SetActive(false);
 					UnityEngine.Object.DontDestroyOnLoad(Bumper);
-					Logger.LogMessage("SpawnBumper: Got Bumper object. Bumpers spawned outside this Act will be invisible!".SetColor("38;2;173;216;230m"));
+					Logger.LogMessage("SpawnBumper: Got Bumper object. Bumpers spawned outside this Act will be invisible!".SetColor(LightBlue));
 					// Only the first match is kept; a bumper captured in an earlier visit is
 					// destroyed and replaced with a new one.
 					break;

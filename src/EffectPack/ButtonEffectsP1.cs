@@ -37,7 +37,7 @@ internal class ButtonPressAPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance != null && (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result))
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
                 return EffectResult.Unavailable;
             }
             return ButtonPressBase.Apply(PlatformPad.Button.A);
@@ -84,14 +84,14 @@ internal class ButtonPressBPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance == null) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
                 return EffectResult.Retry;
             }
             // The results screen is treated as Unavailable rather than Retry, so the request is
             // not queued until the screen closes.
             if (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
                 return EffectResult.Unavailable;
             };
             return ButtonPressBase.Apply(PlatformPad.Button.B);
@@ -139,12 +139,12 @@ internal class ButtonPressXPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance == null) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
                 return EffectResult.Retry;
             }
             if (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
                 return EffectResult.Unavailable;
             };
             return ButtonPressBase.Apply(PlatformPad.Button.X);
@@ -190,12 +190,12 @@ internal class ButtonPressYPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance == null) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
                 return EffectResult.Retry;
             }
             if (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor("38;2;173;216;230m")}");
+                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
                 return EffectResult.Unavailable;
             };
             return ButtonPressBase.Apply(PlatformPad.Button.Y);

@@ -166,46 +166,46 @@ namespace EffectPack
         {
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var sysPauseManager = Orion.SysPauseManager.Instance;
             if (sysPauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (sysPauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneController = Orion.GameSceneController.Instance;
             if (gameSceneController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneTimeController = Orion.GameSceneTimeController.Instance;
             if (gameSceneTimeController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -213,7 +213,7 @@ namespace EffectPack
             // and waiting would not help.
             if (gameSceneController.isResultSequence || gameSceneController.Sequence == Orion.GameSceneControllerBase.ESequence.ResultSequence)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Results screen is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -221,7 +221,7 @@ namespace EffectPack
             // has just started or restarted.
             if (gameSceneTimeController.ElapsedTime < 2f)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -270,11 +270,11 @@ namespace EffectPack
             // A player with no ground collision is treated as Normal ground, which passes the
             // tunnel check further down.
             var groundCollisionState = targetPlayer.CurrentGroundColli == null ? OriColli.ColliPathMesh.EAttr.Normal : targetPlayer.CurrentGroundColli.attr;
-            Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerAction} - Ground Collision state: {groundCollisionState} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerAction} - Ground Collision state: {groundCollisionState} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player not active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -282,67 +282,67 @@ namespace EffectPack
                 playerAction == OriPlayer.PlayerBase.EActionIndex.DeadNoRingLoss ||
                 playerAction == OriPlayer.PlayerBase.EActionIndex.DeadNoRingLossPrepare)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is dead", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Goal)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in goal state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Respown)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in spawn state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in spawn state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.ResultForEditStage)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in level cutscene state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.ExitToBonus_StageOther)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is exiting a Special/Bonus stage", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.CoopDeath || playerAction == OriPlayer.PlayerBase.EActionIndex.CoopDeath2 || playerAction == OriPlayer.PlayerBase.EActionIndex.CoopDeath3)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Damage)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in damage state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in damage state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Pipe || playerAction == OriPlayer.PlayerBase.EActionIndex.PipeExtra)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in pipe", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in pipe", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.FantasyZoneEgg)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in a unique gimmick state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in a unique gimmick state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.ComplimentBorderRingOut)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in 3D tutorial state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in 3D tutorial state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction >= OriPlayer.PlayerBase.EActionIndex.PlanetEternal_Bounce && playerAction <= OriPlayer.PlayerBase.EActionIndex.PlanetEternal_Break)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in PF1 energy field state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in PF1 energy field state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.EffectAirFlow)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in EF air flow state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in EF air flow state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (groundCollisionState == OriColli.ColliPathMesh.EAttr.TubeInner || groundCollisionState == OriColli.ColliPathMesh.EAttr.TubeOuter)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in a tunnel", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in a tunnel", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -351,13 +351,13 @@ namespace EffectPack
             float hasZCollision = targetPlayer.transform.position.z;
             if (hasZCollision != 0f && hasZCollision != 3f && hasZCollision != -3f)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is not in a safe Z axis state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is not in a safe Z axis state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (targetPlayer.VelocityZ != 0f)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is moving in the Z axis", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is moving in the Z axis", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -369,7 +369,7 @@ namespace EffectPack
 
             if (playerMain2D == null && playerBase3D == null && playerShooting == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is not a valid type for this effect. Must be: 2D or 3D or Shooting", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is not a valid type for this effect. Must be: 2D or 3D or Shooting", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -377,19 +377,19 @@ namespace EffectPack
 
             if (inputPlayerController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (!inputPlayerController.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player input is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (!targetPlayer.IsOperatePlayer)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player operation is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player operation is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -399,14 +399,14 @@ namespace EffectPack
                 // covers every type.
                 if (playerMain2D.IsInvincibleItemState)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is invincible", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is invincible", Base.LightBlue));
                     return EffectResult.Retry;
                 }
             }
 
             if (targetPlayer.invincibleSec > 0f)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player has damage i-frames remaining", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player has damage i-frames remaining", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -439,21 +439,21 @@ namespace EffectPack
 
             if (isPlayerSuper)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is super", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is super", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // The rocket state yields Unavailable, whereas super only asks for a retry.
             if (inCyberPixelRocketState)
             {
-                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player in Rocket Pixel state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player in Rocket Pixel state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
             // Reached only after every check passes; the return values of the all-players loop
             // depend on this being the sole Success path.
             targetPlayer.Damage();
-            Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Success", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Success", Base.LightBlue));
             return EffectResult.Success;
         }
     }

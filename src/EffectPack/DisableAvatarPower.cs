@@ -30,66 +30,66 @@ namespace EffectPack
             {
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (Base.InLevelCutscene)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Level cutscene is active", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 var sysPauseManager = Orion.SysPauseManager.Instance;
                 if (sysPauseManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (sysPauseManager.IsPause)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Game is paused", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 var gameSceneController = Orion.GameSceneController.Instance;
                 if (gameSceneController == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 // At least one emerald is required, otherwise there is no power to disable.
                 if (gameSceneController.GetEmeraldNum() < 1)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Avatar power not acquired", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Avatar power not acquired", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 if (gameSceneController.isResultSequence || gameSceneController.Sequence == Orion.GameSceneControllerBase.ESequence.ResultSequence)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Results screen is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 // This level is always refused, with Unavailable so the request is not retried.
                 if (Base.ActiveLevel == GameLevel.GoldenCapital2)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Cannot use on GC2", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Cannot use on GC2", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 var uiGameMain = Orion.UIGameMain.Instance;
                 if (uiGameMain == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - UIGameMain is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - UIGameMain is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -115,13 +115,13 @@ namespace EffectPack
                 {
                     if (playerEmeraldList == OriPlayer.PlayerBase.EEmerald.Avatar)
                     {
-                        Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Avatar already disabled", "38;2;173;216;230m"));
+                        Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Avatar already disabled", Base.LightBlue));
                         // A cancelled selection still changed the game, so that is no refund.
                         return selectionCancelled ? EffectResult.Success : EffectResult.Unavailable;
                     }
                 }
 
-                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - No indicators showing disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - No indicators showing disabled", Base.LightBlue));
                 // Marks the Avatar emerald inactive in the boss emerald UI, which is what the list
                 // checked above reflects on the next request.
                 uiGameMain.SetBossBattleChaosEmeraldActiveUI(OriPlayer.PlayerBase.EEmerald.Avatar, false);
@@ -176,7 +176,7 @@ namespace EffectPack
                 playerMain2D.emeraldActiveSec = 0f;
                 playerMain2D.crntEmeType = OriPlayer.PlayerBase.EEmerald.ChaosEmeraldMax;
                 playerMain2D.inductionEmerald = OriPlayer.PlayerBase.EEmerald.ChaosEmeraldMax;
-                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was already in use", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was already in use", Base.LightBlue));
                 return true;
             }
 
@@ -186,7 +186,7 @@ namespace EffectPack
             {
                 playerMain2D.CancelSelectedEmerald(true);
                 selectionCancelled = true;
-                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was selected by player", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was selected by player", Base.LightBlue));
             }
 
             if (playerMain2D.InductionEmerald == OriPlayer.PlayerBase.EEmerald.Avatar)
@@ -195,7 +195,7 @@ namespace EffectPack
                 // The field is set as well as calling the reset, so both agree on ChaosEmeraldMax.
                 playerMain2D.inductionEmerald = OriPlayer.PlayerBase.EEmerald.ChaosEmeraldMax;
                 selectionCancelled = true;
-                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was selected by game", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Success - Emerald was selected by game", Base.LightBlue));
             }
 
             return false;

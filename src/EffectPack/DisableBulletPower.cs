@@ -50,7 +50,7 @@ namespace EffectPack
 
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -59,7 +59,7 @@ namespace EffectPack
 
                 if (Base.InLevelCutscene)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Level cutscene is active", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -68,7 +68,7 @@ namespace EffectPack
 
                 if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -81,13 +81,13 @@ namespace EffectPack
                 // is treated as temporary and retried.
                 if (sysPauseManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (sysPauseManager.IsPause)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Game is paused", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -97,7 +97,7 @@ namespace EffectPack
 
                 if (controller == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -108,7 +108,7 @@ namespace EffectPack
                 {
                     // Unavailable rather than Retry. Collecting more emeralds is not expected
                     // within the retry window, so the request is refunded instead of looping.
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Bullet power not acquired", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Bullet power not acquired", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -117,7 +117,7 @@ namespace EffectPack
 
                 if (controller.isResultSequence || controller.Sequence == GameSceneControllerBase.ESequence.Result)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Results screen is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -128,7 +128,7 @@ namespace EffectPack
                 {
                     // This level is excluded outright and reports Unavailable, so it is never
                     // retried here.
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Cannot use on GC2", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Cannot use on GC2", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -139,7 +139,7 @@ namespace EffectPack
 
                 if (UIGameMain == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - UIGameMain is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - UIGameMain is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -169,12 +169,12 @@ namespace EffectPack
                     // unless a selection was cancelled above.
                     if (indicator == EEmerald.Bullet)
                     {
-                        Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Bullet already disabled", "38;2;173;216;230m"));
+                        Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - Bullet already disabled", Base.LightBlue));
                         // A cancelled selection still changed the game, so that is no refund.
                         return selectionCancelled ? EffectResult.Success : EffectResult.Unavailable;
                     }
                 }
-                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - No indicators showing disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - No indicators showing disabled", Base.LightBlue));
 
                 // Marks Bullet inactive in the boss-battle emerald UI. This is the only persistent
                 // "disabled" state the effect sets when no player currently has it running.
@@ -225,7 +225,7 @@ namespace EffectPack
                 player2D.emeraldActiveSec = 0;
                 player2D.crntEmeType = EEmerald.StockMax;
                 player2D.inductionEmerald = EEmerald.StockMax;
-                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was already in use", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was already in use", Base.LightBlue));
                 return true;
             }
             // A manual selection and a game-chosen induction can both be Bullet at once. Both are
@@ -234,14 +234,14 @@ namespace EffectPack
             {
                 player2D.CancelSelectedEmerald(true);
                 selectionCancelled = true;
-                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was selected by player", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was selected by player", Base.LightBlue));
             }
             if (player2D.InductionEmerald == EEmerald.Bullet)
             {
                 player2D.ForceResetInductionEmerald();
                 player2D.inductionEmerald = EEmerald.StockMax;
                 selectionCancelled = true;
-                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was selected by game", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Success - Emerald was selected by game", Base.LightBlue));
             }
             return false;
         }

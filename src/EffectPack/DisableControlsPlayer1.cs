@@ -54,7 +54,7 @@ namespace EffectPack
 
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -63,7 +63,7 @@ namespace EffectPack
 
                 if (Base.InLevelCutscene)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Level cutscene is active", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -74,7 +74,7 @@ namespace EffectPack
                 {
                     // Only one block at a time. A second purchase waits for the first one's OnStop
                     // to clear the flag.
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Input is already blocked", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Input is already blocked", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -83,7 +83,7 @@ namespace EffectPack
 
                 if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -94,13 +94,13 @@ namespace EffectPack
 
                 if (sysPauseManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (sysPauseManager.IsPause)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Game is paused", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -110,7 +110,7 @@ namespace EffectPack
 
                 if (controller == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -120,7 +120,7 @@ namespace EffectPack
 
                 if (ticks == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Could not retrieve game time state", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -129,7 +129,7 @@ namespace EffectPack
 
                 if (controller.isResultSequence || controller.Sequence == GameSceneControllerBase.ESequence.Result)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Results screen is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -138,7 +138,7 @@ namespace EffectPack
 
                 if (ticks.ElapsedTime < 2f)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -152,14 +152,14 @@ namespace EffectPack
                 // A missing ground collider is logged as attribute 0, so the diagnostic line never
                 // dereferences null.
                 var attr = colli != null ? colli.attr : 0;
-                Base.Logger.LogMessage(Base.SetColor($"DisableControls: Zone: {Base.ActiveLevel} - Character: {player.playerType} - Player Action: {action} - Ground Collision state: {attr} - Player Position: {player.transform.position.x} {player.transform.position.y} {player.transform.position.z}", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"DisableControls: Zone: {Base.ActiveLevel} - Character: {player.playerType} - Player Action: {action} - Ground Collision state: {attr} - Player Position: {player.transform.position.x} {player.transform.position.y} {player.transform.position.z}", Base.LightBlue));
 
 
                 // Abort if player is inactive/invalid
 
                 if (!player.isActiveAndEnabled)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player not active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player not active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -168,19 +168,19 @@ namespace EffectPack
                     case PlayerBase.EActionIndex.Dead:
                     case PlayerBase.EActionIndex.RetryWait:
                     case PlayerBase.EActionIndex.Retry:
-                        Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is dead", "38;2;173;216;230m"));
+                        Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is dead", Base.LightBlue));
                         return EffectResult.Retry;
                 }
 
                 if (action == PlayerBase.EActionIndex.Goal)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is in goal state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is in goal state", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 if (action == PlayerBase.EActionIndex.LevelChange)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is in level cutscene state", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -188,7 +188,7 @@ namespace EffectPack
                 // respawn instead of refunding.
                 if (action == PlayerMain.EActionIndex.CO_DeadCameraSlipFullInto2D || action == PlayerMain.EActionIndex.CO_DeadCameraSlipFullInto || action == PlayerMain.EActionIndex.CO_DeadCameraSlip)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is in co-op death state", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -199,14 +199,14 @@ namespace EffectPack
                 // the player object changes type later.
                 if (player2D == null && player3D == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is not a valid type for this effect. Must be: 2D, 3D", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player is not a valid type for this effect. Must be: 2D, 3D", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 var input = player.InputPlyCtlr;
                 if (input == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Could not retrieve input status", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -214,7 +214,7 @@ namespace EffectPack
                 // request is retried so the effect does not overlap that period.
                 if (!input.playerPad.InputEnable)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player input is disabled", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Player input is disabled", Base.LightBlue));
                     return EffectResult.Retry;
                 }
                 // The flag is set before the pad is cleared. If the clearing below throws, the
@@ -228,7 +228,7 @@ namespace EffectPack
                 pad.analogL = Vector2.zero;
                 pad.analogR = Vector2.zero;
                 pad.UpdateButton(PlatformPad.Button.None);
-                Base.Logger.LogMessage(Base.SetColor("DisableControls: Success", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("DisableControls: Success", Base.LightBlue));
             }
             catch (Exception e)
             {

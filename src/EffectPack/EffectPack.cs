@@ -80,39 +80,39 @@ namespace EffectPack
                 // changed.
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (Base.InLevelCutscene)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Level cutscene is active", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 SysPauseManager sysPauseManager = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
                 if (sysPauseManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (sysPauseManager.IsPause)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Game is paused", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 GameSceneController gameSceneController = GameSceneController.Instance;
                 if (gameSceneController == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -121,21 +121,21 @@ namespace EffectPack
                 // down, so a second trigger stops here.
                 if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneController.ESequence.Result)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Results screen is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 PlayerBase playerBase = gameSceneController.LeaderPlayer;
                 if (playerBase == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 // An inactive leader returns Unavailable, not Retry.
                 if (playerBase.isActiveAndEnabled == false)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player not active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player not active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -144,13 +144,13 @@ namespace EffectPack
                     case PlayerBase.EActionIndex.OutKill:
                     case PlayerBase.EActionIndex.BrakeOutKill:
                     case PlayerBase.EActionIndex.TimeOutKill:
-                        Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is dead", "38;2;173;216;230m"));
+                        Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is dead", Base.LightBlue));
                         return EffectResult.Retry;
                 }
 
                 if (playerBase.crntAction == PlayerBase.EActionIndex.LevelCutScene)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is in level cutscene state", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -161,40 +161,40 @@ namespace EffectPack
 
                 if (player2D == null && playerShooting == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is not a valid type for this effect. Must be: 2D or Shooting", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player is not a valid type for this effect. Must be: 2D or Shooting", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 InputPlayerController inputPlayerController = playerBase.InputPlyCtlr;
                 if (inputPlayerController == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Could not retrieve input status", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (inputPlayerController.playerPad.InputEnable == false)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player input is disabled", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player input is disabled", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (playerBase.IsOperatePlayer == false)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player operation is disabled", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Player operation is disabled", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 GameSceneTimeController gameSceneTimeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
                 if (gameSceneTimeController == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Could not retrieve game time state", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 // Triggers are refused during the first 2 seconds of elapsed game time.
                 if (gameSceneTimeController.ElapsedTime < 2)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Win: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -205,7 +205,7 @@ namespace EffectPack
                 {
                     attr = groundColli.attr;
                 }
-                Base.Logger.LogMessage(Base.SetColor($"Win: Zone: {Base.ActiveLevel} - Character: {playerBase.playerType} - Player Action: {playerBase.crntAction} - Ground Collision state: {attr} - Player Position: {playerBase.transform.position.x} {playerBase.transform.position.y} {playerBase.transform.position.z}", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"Win: Zone: {Base.ActiveLevel} - Character: {playerBase.playerType} - Player Action: {playerBase.crntAction} - Ground Collision state: {attr} - Player Position: {playerBase.transform.position.x} {playerBase.transform.position.y} {playerBase.transform.position.z}", Base.LightBlue));
 
                 // Both isResultSequence and Sequence are set, which are the two conditions the
                 // results guard above tests.
@@ -220,7 +220,7 @@ namespace EffectPack
                 // Hook_IsSeamlessAct report false. Nothing in this file resets it.
                 Base.SkipActEpilogue = true;
 
-                Base.Logger.LogMessage(Base.SetColor("Win: Success", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("Win: Success", Base.LightBlue));
             }
             catch (System.Exception ex)
             {
@@ -289,64 +289,64 @@ namespace EffectPack
 
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             SysPauseManager sysPauseManager = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
             if (sysPauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (sysPauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             GameSceneController gameSceneController = GameSceneController.Instance;
             if (gameSceneController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (gameSceneController.isEmeraldForceDisable)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald powers disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald powers disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             GameSceneTimeController gameSceneTimeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
             if (gameSceneTimeController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneController.ESequence.Result)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Results screen is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
             if (gameSceneTimeController.ElapsedTime < 2)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -397,11 +397,11 @@ namespace EffectPack
             {
                 attr = groundColli.attr;
             }
-            Base.Logger.LogMessage(Base.SetColor($"UseEmeraldPower: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerAction} - Ground Collision state: {attr} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor($"UseEmeraldPower: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerAction} - Ground Collision state: {attr} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
 
             if (targetPlayer.isActiveAndEnabled == false)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player not active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -411,47 +411,47 @@ namespace EffectPack
                 case PlayerBase.EActionIndex.OutKill:
                 case PlayerBase.EActionIndex.BrakeOutKill:
                 case PlayerBase.EActionIndex.TimeOutKill:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is dead", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is dead", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.Goal:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in goal state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in goal state", Base.LightBlue));
                     return EffectResult.Unavailable;
                 case PlayerBase.EActionIndex.LevelCutScene:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in level cutscene state", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.GapSpecialStageOut:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is exiting a Special/Bonus stage", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.StockAttackDeactivate:
                 case PlayerBase.EActionIndex.StockAttackInactivate:
                 case PlayerBase.EActionIndex.StockAttackActivate:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in co-op death state", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.OutDamage:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in damage state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in damage state", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.State2DSwing:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is on swing", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is on swing", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.State2DPathAttack1:
                 case PlayerBase.EActionIndex.State2DPathAttack2:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in pipe", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in pipe", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.GimmickLight:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in a unique gimmick state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in a unique gimmick state", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.State2DReactionPF1Bell:
                 case PlayerBase.EActionIndex.State2DReactionPF1BellTop:
                 case PlayerBase.EActionIndex.State2DReactionPF1BellBottom:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in PF1 energy field state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in PF1 energy field state", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.DeactivateControllStock:
                 case PlayerBase.EActionIndex.JustStopCtrlStock:
                 case PlayerBase.EActionIndex.AstralHomingLostHit:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is affected by zero gravity", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is affected by zero gravity", Base.LightBlue));
                     return EffectResult.Retry;
                 case PlayerBase.EActionIndex.GimmickEFTrg:
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in EF air flow state", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in EF air flow state", Base.LightBlue));
                     return EffectResult.Retry;
             }
 
@@ -459,7 +459,7 @@ namespace EffectPack
             // collision has attr 0 and passes this check.
             if (attr == ColliPathMesh.EAttr.Tunnel || attr == ColliPathMesh.EAttr.TunnelAir)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in a tunnel", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is in a tunnel", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -467,20 +467,20 @@ namespace EffectPack
             PlayerMain2D player2D = targetPlayer.TryCast<PlayerMain2D>();
             if (player2D == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is not a valid type for this effect. Must be: 2D", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             InputPlayerController inputPlayerController = player2D.InputPlyCtlr;
             if (inputPlayerController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (inputPlayerController.playerPad.InputEnable == false)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player input is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -489,27 +489,27 @@ namespace EffectPack
             // such as 1.5, is refused.
             if (playerZ != 0.0f && playerZ != 3.0f && playerZ != -3.0f)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is not in a safe Z axis state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is not in a safe Z axis state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Any Z movement at all is refused, even when z is on one of the allowed values.
             if (targetPlayer.VelocityZ != 0.0f)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is moving in the Z axis", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Player is moving in the Z axis", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (player2D.IsEmeraldStateExecution())
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald already active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald already active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             UIGameMain uiGameMain = MonoSingleton<UIGameMain, ConstantBool._true, ConstantBool._false>.Instance;
             if (uiGameMain == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - UIGameMain is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - UIGameMain is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -527,7 +527,7 @@ namespace EffectPack
             {
                 if (bossEmerald.Current == tempEmerald)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald Power already used", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald Power already used", Base.LightBlue));
                     return (EffectResult.Unavailable);
                 }
             }
@@ -541,7 +541,7 @@ namespace EffectPack
             inputPlayerController.playerPad.nowPad.UpdateButton(Button.Y);
             player2D.StartCoroutine(EndButtonCoroutine(player2D));
 
-            Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Success", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Success", Base.LightBlue));
             return EffectResult.Success;
         }
 

@@ -22,46 +22,46 @@ namespace EffectPack
 			// fires once the state clears.
 			if (Base.CooldownRestart)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - On Restart cooldown", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - On Restart cooldown", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (Base.InLevelCutscene)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Level cutscene is active", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Level cutscene is active", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (Base.IsLevelCompleted)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Signpost or Capsule hit", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var sysPause = SysPauseManager.Instance;
 			if (sysPause == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - SysPauseManager is null!", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (sysPause.IsPause)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Game is paused", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Game is paused", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var gameScene = GameSceneController.Instance;
 			if (gameScene == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - GameSceneController is null!", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var time = GameSceneTimeController.Instance;
 			if (time == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Could not retrieve game time state", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -69,14 +69,14 @@ namespace EffectPack
 			// of Retry.
 			if (gameScene.isResultSequence || gameScene.Sequence == GameSceneControllerBase.ESequence.Result)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Results screen is active", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Results screen is active", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
 			// This blocks the first 2 seconds of level time, while the scene is still starting up.
 			if (time.ElapsedTime < 2)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Game time is below 2 seconds", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -123,7 +123,7 @@ namespace EffectPack
 			// is Unavailable.
 			if (!targetPlayer.isActiveAndEnabled)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player not active", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player not active", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
@@ -138,13 +138,13 @@ namespace EffectPack
 				action == PlayerBase.EActionIndex.Dead
 			)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is dead", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is dead", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (action == PlayerBase.EActionIndex.Goal)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is in goal state", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is in goal state", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
@@ -157,7 +157,7 @@ namespace EffectPack
 				)
 			)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is in co-op death state", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -166,28 +166,28 @@ namespace EffectPack
 			var player2D = targetPlayer.TryCast<PlayerMain2D>();
 			if (player2D == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is not a valid type for this effect. Must be: 2D", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var input = player2D.InputPlyCtlr;
 			if (input == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Could not retrieve input status", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			// Disabled input marks a scripted or transitional moment, so the effect waits.
 			if (!input.playerPad.InputEnable)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player input is disabled", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player input is disabled", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			bool isInvincible = true;
 			// Passed by ref because the game method takes a ref bool argument.
 			player2D.ApplyInbincible(ref isInvincible, false);
-			Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Success", "38;2;173;216;230m"));
+			Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Success", Base.LightBlue));
 			return EffectResult.Success;
 		}
 	}

@@ -20,19 +20,19 @@ namespace EffectPack
 		{
 			if (Base.CooldownRestart)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - On Restart cooldown", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - On Restart cooldown", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (Base.InLevelCutscene)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Level cutscene is active", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Level cutscene is active", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (Base.IsLevelCompleted)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Signpost or Capsule hit", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -40,48 +40,48 @@ namespace EffectPack
 			// retry.
 			if (Base.HasChangedCharacterInZone)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Character was swapped this Act", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Character was swapped this Act", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
 			var sysPause = SysPauseManager.Instance;
 			if (sysPause == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - SysPauseManager is null!", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (sysPause.IsPause)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Game is paused", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Game is paused", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var gameScene = GameSceneController.Instance;
 			if (gameScene == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - GameSceneController is null!", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var time = GameSceneTimeController.Instance;
 			if (time == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Could not retrieve game time state", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			// Once results are showing, gameplay will not resume, so retrying would be pointless.
 			if (gameScene.isResultSequence || gameScene.Sequence == GameSceneControllerBase.ESequence.Result)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Results screen is active", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Results screen is active", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
 			// The first 2 seconds of level time are refused while the scene settles.
 			if (time.ElapsedTime < 2)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Game time is below 2 seconds", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -125,7 +125,7 @@ namespace EffectPack
 
 			if (!targetPlayer.isActiveAndEnabled)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player not active", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player not active", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
@@ -139,13 +139,13 @@ namespace EffectPack
 				action == PlayerBase.EActionIndex.Dead
 			)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is dead", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is dead", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (action == PlayerBase.EActionIndex.Goal)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is in goal state", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is in goal state", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
@@ -158,7 +158,7 @@ namespace EffectPack
 				)
 			)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is in co-op death state", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -166,20 +166,20 @@ namespace EffectPack
 			var player2D = targetPlayer.TryCast<PlayerMain2D>();
 			if (player2D == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is not a valid type for this effect. Must be: 2D", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			var input = player2D.InputPlyCtlr;
 			if (input == null)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Could not retrieve input status", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
 			if (!input.playerPad.InputEnable)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player input is disabled", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player input is disabled", Base.LightBlue));
 				return EffectResult.Retry;
 			}
 
@@ -187,14 +187,14 @@ namespace EffectPack
 			// no-op.
 			if (player2D.IsSorption)
 			{
-				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player already has a magnet", "38;2;173;216;230m"));
+				Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Failed - Player already has a magnet", Base.LightBlue));
 				return EffectResult.Unavailable;
 			}
 
 			bool isSorption = true;
 			// The ref flag requests that the magnet be turned on.
 			player2D.ApplySorption(ref isSorption, true);
-			Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Success", "38;2;173;216;230m"));
+			Base.Logger.LogMessage(Base.SetColor("GiveMagnet: Success", Base.LightBlue));
 			return EffectResult.Success;
 		}
 	}

@@ -27,19 +27,19 @@ namespace EffectPack
             // once.
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -47,27 +47,27 @@ namespace EffectPack
             var pauseManager = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
             if (pauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (pauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneController = GameSceneController.Instance;
             if (gameSceneController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var timeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
             if (timeController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -75,7 +75,7 @@ namespace EffectPack
             // wins when both apply.
             if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneController.ESequence.Result)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Results screen is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -83,7 +83,7 @@ namespace EffectPack
             // passes.
             if (timeController.ElapsedTime < 2.0f)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -126,7 +126,7 @@ namespace EffectPack
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player not active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -135,13 +135,13 @@ namespace EffectPack
                  actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
                  actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead))
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is dead", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (actionIndex == PlayerBase.EActionIndex.Goal)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is in goal state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -150,7 +150,7 @@ namespace EffectPack
             // actions are blocked.
             if ((actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E))
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -160,25 +160,25 @@ namespace EffectPack
             var playerShooting = targetPlayer.TryCast<PlayerShooting>();
             if (player2d == null && playerShooting == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is not a valid type for this effect. Must be: 2D or Shooting", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is not a valid type for this effect. Must be: 2D or Shooting", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var inputPlyCtlr = targetPlayer.InputPlyCtlr;
             if (inputPlyCtlr == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (!inputPlyCtlr.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player input is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
             // Adds exactly one ring, with the second argument passed as false.
             targetPlayer.AddRingCnt(1, false);
 
-            Base.Logger.LogMessage(Base.SetColor("GiveRing: Success", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor("GiveRing: Success", Base.LightBlue));
             return EffectResult.Success;
         }
     }

@@ -23,19 +23,19 @@ namespace EffectPack
         {
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -43,27 +43,27 @@ namespace EffectPack
             var pauseManager = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
             if (pauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (pauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneController = GameSceneController.Instance;
             if (gameSceneController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var timeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
             if (timeController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -71,7 +71,7 @@ namespace EffectPack
             // takes precedence.
             if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneController.ESequence.Result)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Results screen is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -79,7 +79,7 @@ namespace EffectPack
             // passes.
             if (timeController.ElapsedTime < 2.0f)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -119,7 +119,7 @@ namespace EffectPack
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player not active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -128,13 +128,13 @@ namespace EffectPack
                  actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
                  actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead))
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is dead", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (actionIndex == PlayerBase.EActionIndex.Goal)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is in goal state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -142,7 +142,7 @@ namespace EffectPack
             // Crown_DamageReflection_E staying contiguous.
             if ((actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E))
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -152,25 +152,25 @@ namespace EffectPack
             var player = targetPlayer.TryCast<PlayerMain2D>();
             if (player == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is not a valid type for this effect. Must be: 2D", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var inputPlyCtlr = targetPlayer.InputPlyCtlr;
             if (inputPlyCtlr == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (!inputPlyCtlr.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player input is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
             // An existing shield gives Unavailable instead of applying the shield again.
             if (player.IsBarrierState)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player already has a shield", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player already has a shield", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             // ApplyBarrier takes its flag by ref, so it needs a local. The value after the call is
@@ -178,7 +178,7 @@ namespace EffectPack
             bool autoBarrier = true;
             player.ApplyBarrier(ref autoBarrier);
 
-            Base.Logger.LogMessage(Base.SetColor("GiveShield: Success", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor("GiveShield: Success", Base.LightBlue));
             return EffectResult.Success;
         }
     }

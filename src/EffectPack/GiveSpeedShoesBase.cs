@@ -22,19 +22,19 @@ namespace EffectPack
         {
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -42,33 +42,33 @@ namespace EffectPack
             var pauseManager = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
             if (pauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (pauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneController = GameSceneController.Instance;
             if (gameSceneController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var timeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
             if (timeController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneController.ESequence.Result)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Results screen is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -76,7 +76,7 @@ namespace EffectPack
             // returned Unavailable above.
             if (timeController.ElapsedTime < 2.0f)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -111,7 +111,7 @@ namespace EffectPack
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player not active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -120,13 +120,13 @@ namespace EffectPack
                  actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
                  actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead))
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is dead", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (actionIndex == PlayerBase.EActionIndex.Goal)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is in goal state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -134,7 +134,7 @@ namespace EffectPack
             // contiguous in the enum.
             if ((actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E))
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -142,19 +142,19 @@ namespace EffectPack
             var player = targetPlayer.TryCast<PlayerMain2D>();
             if (player == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is not a valid type for this effect. Must be: 2D", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var inputPlyCtlr = targetPlayer.InputPlyCtlr;
             if (inputPlyCtlr == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (!inputPlyCtlr.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player input is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
             // ApplySpeedUp takes the flag by ref, so it must be a local. Its value after the call
@@ -162,7 +162,7 @@ namespace EffectPack
             bool autoDelete = true;
             player.ApplySpeedUp(ref autoDelete);
 
-            Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Success", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Success", Base.LightBlue));
             return EffectResult.Success;
         }
     }

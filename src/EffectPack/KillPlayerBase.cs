@@ -30,14 +30,14 @@ namespace EffectPack
             // Disable On Restart
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Off if signpost or capsule touched
             if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -45,19 +45,19 @@ namespace EffectPack
             var pauseManager = SysPauseManager.Instance;
             if (pauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (pauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var controller = GameSceneController.Instance;
             if (controller == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -68,7 +68,7 @@ namespace EffectPack
                 // still goes ahead.
                 if (!Base.SkipActEpilogue)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Results screen is active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
             }
@@ -114,12 +114,12 @@ namespace EffectPack
             // value.
             var action = targetPlayer.crntAction;
 
-            Base.Logger.LogMessage(Base.SetColor($"KillPlayer: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {action} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor($"KillPlayer: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {action} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
 
             // Off if player inactive
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player not active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player not active", Base.LightBlue));
                 // An inactive player returns Unavailable rather than Retry, unlike the dead, spawn
                 // and cutscene states, which are expected to pass.
                 return EffectResult.Unavailable;
@@ -128,28 +128,28 @@ namespace EffectPack
             // Off if already dead
             if (action == PlayerBase.EActionIndex.eAct_Anim_Shared_Dead || action == PlayerBase.EActionIndex.eAct_Anim_Shared_NetDead || action == PlayerBase.EActionIndex.eAct_Shooting_Dead)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is dead", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Off if spawning
             if (action == PlayerBase.EActionIndex.eAct_Spawn)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is in spawn state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is in spawn state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Off level cutscene state
             if (action == PlayerBase.EActionIndex.eAct_Pl2D_ToLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is in level cutscene state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Off coop offscreen state
             if (action == PlayerBase.EActionIndex.eAct_Pl_Coop_DeadOffscr || action == PlayerBase.EActionIndex.eAct_Pl_Coop_DeadOffscrEnd || action == PlayerBase.EActionIndex.eAct_Pl_Coop_DeadOffscrStart)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -161,7 +161,7 @@ namespace EffectPack
             // If not a 2D character
             if (player2D == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Success - Player not a 2D type. Using fallback action method", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Success - Player not a 2D type. Using fallback action method", Base.LightBlue));
                 // Non-2D types get no kill call. Only their action index is set to the shared dead
                 // state.
                 targetPlayer.crntAction = PlayerBase.EActionIndex.eAct_Anim_Shared_Dead;         
@@ -175,11 +175,11 @@ namespace EffectPack
                 // Off if game time is too low (prevents softlock)
                 if (sysTime.ElapsedTime < 2f)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"KillPlayer: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor($"KillPlayer: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
-                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Success - Player is 2D type. Using crush kill method", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("KillPlayer: Success - Player is 2D type. Using crush kill method", Base.LightBlue));
 
                 // The reflected method may take parameters. Each one is filled with Type.Missing
                 // so that declared defaults apply, for example 2 parameters give {Missing,

@@ -33,14 +33,14 @@ namespace EffectPack
             // Disable On Restart
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Off if in cutscenes
             if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Level cutscene is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -48,19 +48,19 @@ namespace EffectPack
             var pauseManager = SysPauseManager.Instance;
             if (pauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (pauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Game is paused", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var controller = GameSceneController.Instance;
             if (controller == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -69,7 +69,7 @@ namespace EffectPack
             {
                 // Unlike kill and restart, SkipActEpilogue does not bypass this check, so a
                 // results screen always makes the effect Unavailable.
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Results screen is active", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -108,19 +108,19 @@ namespace EffectPack
                 groundColliAttr = groundColli.attr;
             }
 
-            Base.Logger.LogMessage(Base.SetColor($"MoveDirection: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {action} - Ground Collision state: {groundColliAttr} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor($"MoveDirection: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {action} - Ground Collision state: {groundColliAttr} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
 
             // Off level cutscene state
             if (action == PlayerBase.EActionIndex.eAct_Pl2D_ToLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player is in level cutscene state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Off emerald passenger state
             if (action >= PlayerBase.EActionIndex.eAct_Pl_LifeMate && action <= PlayerBase.EActionIndex.eAct_Pl_LifeMate_Out)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player is in PF1 energy field state", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player is in PF1 energy field state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -131,21 +131,21 @@ namespace EffectPack
             // Only 2D, 3D and Shooting player types accept the stick override.
             if (player2D == null && player3D == null && playerShooting == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player is not a valid type for this effect. Must be: 2D, 3D, Shooting", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player is not a valid type for this effect. Must be: 2D, 3D, Shooting", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var inputPlayer = targetPlayer.InputPlyCtlr;
             if (inputPlayer == null)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
             // The pad reports input disabled while the game itself withholds control, so the
             // effect waits for control to return.
             if (inputPlayer.playerPad.InputEnable == false)
             {
-                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player input is disabled", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -167,7 +167,7 @@ namespace EffectPack
                 inputPlayer.playerPad.nowPad.analogL = Vector2.down;
             }     
 
-            Base.Logger.LogMessage(Base.SetColor("MoveDirection: Success", "38;2;173;216;230m"));
+            Base.Logger.LogMessage(Base.SetColor("MoveDirection: Success", Base.LightBlue));
             // One count per successful target. Every OnStop lowers the count once, and the stick
             // is only reset when it reaches zero, so overlapping movement effects do not cancel
             // each other early.

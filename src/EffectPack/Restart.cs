@@ -31,7 +31,7 @@ namespace EffectPack
                 // Disable On Restart
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - On Restart cooldown", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -39,14 +39,14 @@ namespace EffectPack
                 // retried while the flag is set.
                 if(Base.PreventRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Restart effect prevented for safety reasons", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Restart effect prevented for safety reasons", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }             
 
                 // Off if signpost or capsule touched
                 if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -54,19 +54,19 @@ namespace EffectPack
                 var pauseManager = SysPauseManager.Instance;
                 if (pauseManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
                 if (pauseManager.IsPause)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Game is paused", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 var controller = GameSceneController.Instance;
                 if (controller == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -75,7 +75,7 @@ namespace EffectPack
                 {
                     if (!Base.SkipActEpilogue)
                     {
-                        Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Results screen is active", "38;2;173;216;230m"));
+                        Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Results screen is active", Base.LightBlue));
                         return EffectResult.Unavailable;
                     }
                 }
@@ -83,16 +83,16 @@ namespace EffectPack
                 var player = controller.LeaderPlayer;
                 if (player == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Player is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Player is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
-                Base.Logger.LogMessage(Base.SetColor($"Restart: Zone: {Base.ActiveLevel} - Character: {player.playerType} - Player Action: {player.crntAction} - Player Position: {player.transform.position.x} {player.transform.position.y} {player.transform.position.z}", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor($"Restart: Zone: {Base.ActiveLevel} - Character: {player.playerType} - Player Action: {player.crntAction} - Player Position: {player.transform.position.x} {player.transform.position.y} {player.transform.position.z}", Base.LightBlue));
 
                 // Off if player inactive
                 if (!player.isActiveAndEnabled)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Player not active", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Player not active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -102,7 +102,7 @@ namespace EffectPack
                 // the same states.
                 if (action == PlayerBase.EActionIndex.eAct_Anim_Shared_Dead || action == PlayerBase.EActionIndex.eAct_Anim_Shared_NetDead || action == PlayerBase.EActionIndex.eAct_Shooting_Dead)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Player is dead", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Player is dead", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -110,7 +110,7 @@ namespace EffectPack
                 var sysGameManager = SysGameManager.Instance;
                 if (sysGameManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - SysGameManager is null!", "38;2;173;216;230m"));
+                    Base.Logger.LogMessage(Base.SetColor("Restart: Failed - SysGameManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
                 if (sysGameManager.GetGameMode() == SysGameManager.GameMode.eGameMode_Sandbox)
@@ -122,7 +122,7 @@ namespace EffectPack
                         // another character.
                         if (!ChangeCharacterBase.ForceApply((int)PlayerBase.EPlayerType.eType_Trap))
                         {
-                            Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Could not spawn Trip", "38;2;173;216;230m"));
+                            Base.Logger.LogMessage(Base.SetColor("Restart: Failed - Could not spawn Trip", Base.LightBlue));
                             return EffectResult.Unavailable;
                         }
                     }
@@ -140,7 +140,7 @@ namespace EffectPack
                 }
 
 
-                Base.Logger.LogMessage(Base.SetColor("Restart: Success", "38;2;173;216;230m"));
+                Base.Logger.LogMessage(Base.SetColor("Restart: Success", Base.LightBlue));
                 // ReStart is the final step, so every check and the character swap happen before
                 // the scene reloads.
                 GameSceneControllerBase.ReStart();

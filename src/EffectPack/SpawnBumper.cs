@@ -29,45 +29,45 @@ namespace EffectPack
     {
       if (Base.CooldownRestart)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - On Restart cooldown", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - On Restart cooldown", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       if (Base.InLevelCutscene)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Level cutscene is active", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Level cutscene is active", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       if (Base.IsLevelCompleted)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Signpost or Capsule hit", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Signpost or Capsule hit", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       SysPauseManager sysPauseManager = Moon.MonoSingleton<SysPauseManager, Moon.ConstantBool._true, Moon.ConstantBool._false>.Instance;
       if (sysPauseManager == null)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - SysPauseManager is null!", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - SysPauseManager is null!", Base.LightBlue));
         return EffectResult.Retry;
       }
       if (sysPauseManager.IsPause)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Game is paused", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Game is paused", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       GameSceneController gameSceneController = GameSceneController.Instance;
       if (gameSceneController == null)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - GameSceneController is null!", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - GameSceneController is null!", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       GameSceneTimeController gameSceneTimeController = Moon.MonoSingleton<GameSceneTimeController, Moon.ConstantBool._false, Moon.ConstantBool._false>.Instance;
       if (gameSceneTimeController == null)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve game time state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve game time state", Base.LightBlue));
         return EffectResult.Retry;
       }
 
@@ -75,13 +75,13 @@ namespace EffectPack
       // play.
       if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneControllerBase.ESequence.LEVEL_END)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Results screen is active", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Results screen is active", Base.LightBlue));
         return EffectResult.Unavailable;
       }
 
       if (gameSceneTimeController.ElapsedTime < 2f)
       { // Not doing anything until 3rd second into the act, otherwise a game crash could occur
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Game time is below 2 seconds", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Game time is below 2 seconds", Base.LightBlue));
         return EffectResult.Retry;
       }
 
@@ -92,7 +92,7 @@ namespace EffectPack
         Il2CppArrayBase<GmkBumperRound> bumpers = UnityEngine.Object.FindObjectsByType<GmkBumperRound>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         if (bumpers == null || bumpers.Length <= 0)
         {
-          Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve Bumper object", "38;2;173;216;230m"));
+          Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve Bumper object", Base.LightBlue));
           return EffectResult.Retry;
         }
 
@@ -114,14 +114,14 @@ namespace EffectPack
           // in later acts still exist but, per the log, render invisible.
           UnityEngine.Object.DontDestroyOnLoad(Base.Bumper);
 
-          Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Got Bumper object. Bumpers spawned outside this Act will be invisible!", "38;2;173;216;230m"));
+          Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Got Bumper object. Bumpers spawned outside this Act will be invisible!", Base.LightBlue));
           break;
         }
 
         // Reached when every found bumper was a subclass, so no template could be taken.
         if (Base.Bumper == null)
         {
-          Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve Bumper object", "38;2;173;216;230m"));
+          Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve Bumper object", Base.LightBlue));
           return EffectResult.Retry;
         }
       }
@@ -181,11 +181,11 @@ namespace EffectPack
         colliState = colliPathMesh.attr;
       }
 
-      Base.Logger.LogMessage(Base.SetColor($"SpawnBumper: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerState} - Ground Collision state: {colliState} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", "38;2;173;216;230m"));
+      Base.Logger.LogMessage(Base.SetColor($"SpawnBumper: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerState} - Ground Collision state: {colliState} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
       
       if (!targetPlayer.isActiveAndEnabled)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player not active", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player not active", Base.LightBlue));
         return EffectResult.Unavailable;
       }
 
@@ -193,46 +193,46 @@ namespace EffectPack
           (playerState == OriPlayer.PlayerBase.EActionIndex.DIE_SPIKE) ||
           (playerState == OriPlayer.PlayerBase.EActionIndex.DIE_WATER))
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is dead", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is dead", Base.LightBlue));
         return EffectResult.Retry;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.GOAL)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in goal state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in goal state", Base.LightBlue));
         return EffectResult.Unavailable;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.LVL_MODECUTIN)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in level cutscene state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in level cutscene state", Base.LightBlue));
         return EffectResult.Retry;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.CORPSELESS_WORLDMOVE_WARP_IN ||
           playerState == OriPlayer.PlayerBase.EActionIndex.CORPSELESS_WORLDMOVE ||
           playerState == OriPlayer.PlayerBase.EActionIndex.DIE_SELF)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in co-op death state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in co-op death state", Base.LightBlue));
         return EffectResult.Retry;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.IN_PIPE || playerState == OriPlayer.PlayerBase.EActionIndex.IN_PIPE_END)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in pipe", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in pipe", Base.LightBlue));
         return EffectResult.Retry;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.WARP_ST_FLYING)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in a unique gimmick state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in a unique gimmick state", Base.LightBlue));
         return EffectResult.Retry;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_START ||
           playerState == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_LOOP ||
           playerState == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_END)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in PF1 energy field state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in PF1 energy field state", Base.LightBlue));
         return EffectResult.Retry;
       }
       else if (playerState == OriPlayer.PlayerBase.EActionIndex.GI_AIR_FLOW)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in EF air flow state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in EF air flow state", Base.LightBlue));
         return EffectResult.Retry;
       }
 
@@ -240,20 +240,20 @@ namespace EffectPack
       OriPlayer.PlayerMain2D player2D = targetPlayer.TryCast<OriPlayer.PlayerMain2D>();
       if (player2D == null)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is not a valid type for this effect. Must be: 2D", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       OriPlayer.InputPlayerController inputPlayerController = player2D.InputPlyCtlr;
       if (inputPlayerController == null)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve input status", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Could not retrieve input status", Base.LightBlue));
         return EffectResult.Retry;
       }
 
       if (!inputPlayerController.playerPad.InputEnable)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player input is disabled", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player input is disabled", Base.LightBlue));
         return EffectResult.Retry;
       }
 
@@ -278,7 +278,7 @@ namespace EffectPack
 
       if (isPixel)
       {
-        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player in special Pixel state", "38;2;173;216;230m"));
+        Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player in special Pixel state", Base.LightBlue));
         // Unavailable rather than Retry, so the request is not queued to wait out the pixel state.
         return EffectResult.Unavailable;
       }
@@ -335,7 +335,7 @@ namespace EffectPack
       // first.
       gmkBumperRoundSpawned.StartCoroutine(WaitCoroutine(gmkBumperRoundSpawned));
 
-      Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Success", "38;2;173;216;230m"));
+      Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Success", Base.LightBlue));
 
       return EffectResult.Success;
     }
