@@ -148,7 +148,7 @@ internal static class Base
 	/// </summary>
 	public static string SetColor(this string input, string colorStr = LightBlue) => !IsNoColorSet ? $"\x1b[{colorStr}{input}\x1b[0m" : input;
 
-	public static void PrintError(Exception ex, string effectName, [CallerMemberName] string method = "") => Logger.LogError((object)$"{effectName}: Effect at ({method}) encountered a error: {ex.Message}".SetColor("38;2;204;0;0m"));
+	public static void PrintError(Exception ex, string effectName, [CallerMemberName] string method = "") => Logger.LogError($"{effectName}: Effect at ({method}) encountered a error: {ex.Message}".SetColor("38;2;204;0;0m"));
 
 	[HarmonyPatch(typeof(Scene_Manager), "SceneLoaded")]
 	[HarmonyPrefix]

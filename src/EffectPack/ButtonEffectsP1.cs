@@ -37,7 +37,7 @@ internal class ButtonPressAPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance != null && (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result))
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - Results screen is active".SetColor(Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             return ButtonPressBase.Apply(PlatformPad.Button.A);
@@ -84,16 +84,16 @@ internal class ButtonPressBPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance == null) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - GameSceneController is null!".SetColor(Base.LightBlue));
                 return EffectResult.Retry;
             }
             // The results screen is treated as Unavailable rather than Retry, so the request is
             // not queued until the screen closes.
             if (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - Results screen is active".SetColor(Base.LightBlue));
                 return EffectResult.Unavailable;
-            };
+            }
             return ButtonPressBase.Apply(PlatformPad.Button.B);
         }
         catch (Exception e)
@@ -139,14 +139,14 @@ internal class ButtonPressXPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance == null) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - GameSceneController is null!".SetColor(Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - Results screen is active".SetColor(Base.LightBlue));
                 return EffectResult.Unavailable;
-            };
+            }
             return ButtonPressBase.Apply(PlatformPad.Button.X);
         }
         catch (Exception e)
@@ -190,14 +190,14 @@ internal class ButtonPressYPlayer1 : MLCC_TimedEffect
             var instance = GameSceneController.Instance;
             if (instance == null) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - GameSceneController is null!".SetColor(Base.LightBlue));
                 return EffectResult.Retry;
             }
             if (instance.isResultSequence || instance.Sequence == GameSceneController.ESequence.Result) 
             {
-                Base.Logger.LogMessage($"{("ButtonPress: Failed - Results screen is active").SetColor(Base.LightBlue)}");
+                Base.Logger.LogMessage("ButtonPress: Failed - Results screen is active".SetColor(Base.LightBlue));
                 return EffectResult.Unavailable;
-            };
+            }
             return ButtonPressBase.Apply(PlatformPad.Button.Y);
         }
         catch (Exception e)

@@ -17,30 +17,30 @@ internal static class ButtonPressBase
         // override them; without that this is Unavailable, not Retry.
         if (!Base.IsInputBlocked)
         {
-            Base.Logger.LogWarning($"{("ButtonPress: Failed - Player input is not blocked. Run 'Toggle Controls - STREAMER USE' effect").SetColor("38;2;255;255;0m")}");
+            Base.Logger.LogWarning("ButtonPress: Failed - Player input is not blocked. Run 'Toggle Controls - STREAMER USE' effect".SetColor("38;2;255;255;0m"));
             return EffectResult.Unavailable;
         }
         if (Base.CooldownRestart)
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - On Restart cooldown").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - On Restart cooldown".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         var instanceSysPause = SysPauseManager.Instance;
         if (instanceSysPause == null) 
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - SysPauseManager is null!").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - SysPauseManager is null!".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         // Paused and restart-cooldown states are temporary, so they return Retry.
         if (instanceSysPause.IsPause) 
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - Game is paused").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - Game is paused".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         var instance = GameSceneController.Instance;
         if (instance == null) 
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - GameSceneController is null!").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - GameSceneController is null!".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         // In battle mode the leader player is always the target, and playerID and all are ignored.
@@ -74,7 +74,7 @@ internal static class ButtonPressBase
         {
             currentGroundCollisionState = currentGroundCollision.attr;
         }
-        Base.Logger.LogMessage($"{("ButtonPress: Zone: " + 
+        Base.Logger.LogMessage(("ButtonPress: Zone: " + 
                                   $"{Base.ActiveLevel} - Character: " + 
                                   $"{targetPlayer.playerType} - Player Action: " + 
                                   $"{currentPlayerAction} - Ground Collision state: " +
@@ -82,11 +82,11 @@ internal static class ButtonPressBase
                                   $"{targetPlayer.transform.position.x} " +
                                   $"{targetPlayer.transform.position.y} " +
                                   $"{targetPlayer.transform.position.z}"
-                ).SetColor(Base.LightBlue)}");
+                ).SetColor(Base.LightBlue));
 
         if (currentPlayerAction == PlayerBase.EActionIndex.LEVELCUTSCENE)
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - Player is in level cutscene state").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - Player is in level cutscene state".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         // Only 2D, 3D and shooting player types accept the press.
@@ -95,25 +95,25 @@ internal static class ButtonPressBase
         var isShooting = targetPlayer.TryCast<PlayerShooting>();
         if (is2D == null && is3D == null && isShooting == null)
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - Player is not a valid type for this effect. Must be: 2D, 3D, Shooting").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - Player is not a valid type for this effect. Must be: 2D, 3D, Shooting".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         var input = targetPlayer.InputPlyCtlr;
         if (input == null)
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - Could not retrieve input status").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - Could not retrieve input status".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         if (!input.playerPad.InputEnable)
         {
-            Base.Logger.LogMessage($"{("ButtonPress: Failed - Player input is disabled").SetColor(Base.LightBlue)}");
+            Base.Logger.LogMessage("ButtonPress: Failed - Player input is disabled".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
-        Base.Logger.LogMessage($"{($"ButtonPress: Request for button {button}").SetColor(Base.LightBlue)}");
+        Base.Logger.LogMessage($"ButtonPress: Request for button {button}".SetColor(Base.LightBlue));
         // The press is written into the current pad state, and the matching OnStop writes NUL to
         // release it.
         input.playerPad.nowPad.UpdateButton(button);
-        Base.Logger.LogMessage($"{("ButtonPress: Success").SetColor(Base.LightBlue)}");
+        Base.Logger.LogMessage("ButtonPress: Success".SetColor(Base.LightBlue));
         // Incremented only on success, so each successful press pairs with one decrement in
         // OnStop.
         Base.ActiveButtonEffects++;

@@ -274,7 +274,7 @@ namespace EffectPack
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player not active", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -282,67 +282,67 @@ namespace EffectPack
                 playerAction == OriPlayer.PlayerBase.EActionIndex.DeadNoRingLoss ||
                 playerAction == OriPlayer.PlayerBase.EActionIndex.DeadNoRingLossPrepare)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is dead", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Goal)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in goal state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Respown)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in spawn state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in spawn state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.ResultForEditStage)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in level cutscene state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in level cutscene state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.ExitToBonus_StageOther)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.CoopDeath || playerAction == OriPlayer.PlayerBase.EActionIndex.CoopDeath2 || playerAction == OriPlayer.PlayerBase.EActionIndex.CoopDeath3)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in co-op death state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Damage)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in damage state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in damage state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.Pipe || playerAction == OriPlayer.PlayerBase.EActionIndex.PipeExtra)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in pipe", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in pipe", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.FantasyZoneEgg)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in a unique gimmick state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in a unique gimmick state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.ComplimentBorderRingOut)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in 3D tutorial state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in 3D tutorial state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction >= OriPlayer.PlayerBase.EActionIndex.PlanetEternal_Bounce && playerAction <= OriPlayer.PlayerBase.EActionIndex.PlanetEternal_Break)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in PF1 energy field state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in PF1 energy field state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerAction == OriPlayer.PlayerBase.EActionIndex.EffectAirFlow)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in EF air flow state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in EF air flow state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (groundCollisionState == OriColli.ColliPathMesh.EAttr.TubeInner || groundCollisionState == OriColli.ColliPathMesh.EAttr.TubeOuter)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is in a tunnel", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is in a tunnel", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -351,13 +351,13 @@ namespace EffectPack
             float hasZCollision = targetPlayer.transform.position.z;
             if (hasZCollision != 0f && hasZCollision != 3f && hasZCollision != -3f)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is not in a safe Z axis state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is not in a safe Z axis state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (targetPlayer.VelocityZ != 0f)
             {
-                Base.Logger.LogMessage(Base.SetColor($"DamagePlayer: Failed - Player is moving in the Z axis", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is moving in the Z axis", Base.LightBlue));
                 return EffectResult.Retry;
             }
 

@@ -528,7 +528,7 @@ namespace EffectPack
                 if (bossEmerald.Current == tempEmerald)
                 {
                     Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald Power already used", Base.LightBlue));
-                    return (EffectResult.Unavailable);
+                    return EffectResult.Unavailable;
                 }
             }
 

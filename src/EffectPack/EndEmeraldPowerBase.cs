@@ -30,7 +30,7 @@ namespace EffectPack
 
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - On Restart cooldown", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -39,7 +39,7 @@ namespace EffectPack
 
                 if (Base.InLevelCutscene)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Level cutscene is active", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Level cutscene is active", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -48,7 +48,7 @@ namespace EffectPack
 
                 if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Signpost or Capsule hit", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -59,13 +59,13 @@ namespace EffectPack
 
                 if (sysPauseManager == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - SysPauseManager is null!", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (sysPauseManager.IsPause)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Game is paused", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -75,7 +75,7 @@ namespace EffectPack
 
                 if (controller == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - GameSceneController is null!", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -85,7 +85,7 @@ namespace EffectPack
 
                 if (ticks == null)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Could not retrieve game time state", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Could not retrieve game time state", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -94,7 +94,7 @@ namespace EffectPack
 
                 if (controller.isResultSequence || controller.Sequence == GameSceneControllerBase.ESequence.Result)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Results screen is active", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -103,7 +103,7 @@ namespace EffectPack
 
                 if (ticks.ElapsedTime < 2f)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Game time is below 2 seconds", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
                 }
             // In battle mode the playerID and all flags are ignored, and only the leader player is
@@ -149,7 +149,7 @@ namespace EffectPack
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Player not active", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -158,39 +158,39 @@ namespace EffectPack
                 case PlayerBase.EActionIndex.Dead:
                 case PlayerBase.EActionIndex.RetryWait:
                 case PlayerBase.EActionIndex.Retry:
-                    Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Player is dead", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Player is dead", Base.LightBlue));
                     return EffectResult.Retry;
             }
 
             if (targetPlayer.crntAction == PlayerBase.EActionIndex.Goal)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Player is in goal state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
             if (targetPlayer.crntAction == PlayerMain.EActionIndex.CO_DeadCameraSlipFullInto2D || targetPlayer.crntAction == PlayerMain.EActionIndex.CO_DeadCameraSlipFullInto || targetPlayer.crntAction == PlayerMain.EActionIndex.CO_DeadCameraSlip)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Player is in co-op death state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var player2D = targetPlayer.TryCast<OriPlayer.PlayerMain2D>();
             if (player2D == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var input = player2D.InputPlyCtlr;
             if (input == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Could not retrieve input status", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (!input.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - Player input is disabled", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -228,7 +228,7 @@ namespace EffectPack
                 player2D.ChangeSuper(ref angleMove);
                 player2D.ResetSelectedEmeraldAll();
                 player2D.emeraldActiveSec = 0;
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Success - Detected Super usage", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Success - Detected Super usage", Base.LightBlue));
                 return EffectResult.Success;
             }
 
@@ -236,7 +236,7 @@ namespace EffectPack
 
             if (player2D.IsEmeraldStateExecution() == false)
             {
-                Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Failed - No Emerald active", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - No Emerald active", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -244,7 +244,7 @@ namespace EffectPack
 
             player2D.ResetSelectedEmeraldAll();
             player2D.emeraldActiveSec = 0;
-            Base.Logger.LogMessage(Base.SetColor($"EndEmeraldPower: Success", Base.LightBlue));
+            Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Success", Base.LightBlue));
             return EffectResult.Success;
         }
     }

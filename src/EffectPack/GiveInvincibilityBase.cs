@@ -150,11 +150,9 @@ namespace EffectPack
 
 			if
 			(
-				(
 					action == PlayerBase.EActionIndex.DamageCooperation ||
 					action == PlayerBase.EActionIndex.CooperationBlow ||
 					action == PlayerBase.EActionIndex.CooperationDead
-				)
 			)
 			{
 				Base.Logger.LogMessage(Base.SetColor("GiveInvincibility: Failed - Player is in co-op death state", Base.LightBlue));

@@ -131,9 +131,9 @@ namespace EffectPack
             }
 
             var actionIndex = targetPlayer.crntAction;
-            if ((actionIndex == PlayerBase.EActionIndex.Dead ||
-                 actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
-                 actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead))
+            if (actionIndex == PlayerBase.EActionIndex.Dead ||
+                actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
+                actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead)
             {
                 Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
@@ -148,7 +148,7 @@ namespace EffectPack
             // This inclusive range relies on enum order: every member from SpCrown_Atc_E through
             // Crown_DamageReflection_E is blocked. Inserting or reordering members changes which
             // actions are blocked.
-            if ((actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E))
+            if (actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E)
             {
                 Base.Logger.LogMessage(Base.SetColor("GiveRing: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;

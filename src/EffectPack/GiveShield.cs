@@ -124,9 +124,9 @@ namespace EffectPack
             }
 
             var actionIndex = targetPlayer.crntAction;
-            if ((actionIndex == PlayerBase.EActionIndex.Dead ||
-                 actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
-                 actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead))
+            if (actionIndex == PlayerBase.EActionIndex.Dead ||
+                actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
+                actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead)
             {
                 Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
@@ -140,7 +140,7 @@ namespace EffectPack
 
             // This inclusive enum range depends on the members from SpCrown_Atc_E to
             // Crown_DamageReflection_E staying contiguous.
-            if ((actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E))
+            if (actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E)
             {
                 Base.Logger.LogMessage(Base.SetColor("GiveShield: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;

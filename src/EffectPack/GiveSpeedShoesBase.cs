@@ -116,9 +116,9 @@ namespace EffectPack
             }
 
             var actionIndex = targetPlayer.crntAction;
-            if ((actionIndex == PlayerBase.EActionIndex.Dead ||
-                 actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
-                 actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead))
+            if (actionIndex == PlayerBase.EActionIndex.Dead ||
+                actionIndex == PlayerBase.EActionIndex.KillerPursuitDead ||
+                actionIndex == PlayerBase.EActionIndex.NoDamageZoneDead)
             {
                 Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
@@ -132,7 +132,7 @@ namespace EffectPack
 
             // This inclusive range relies on SpCrown_Atc_E through Crown_DamageReflection_E being
             // contiguous in the enum.
-            if ((actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E))
+            if (actionIndex >= PlayerBase.EActionIndex.SpCrown_Atc_E && actionIndex <= PlayerBase.EActionIndex.Crown_DamageReflection_E)
             {
                 Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;

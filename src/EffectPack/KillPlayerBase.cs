@@ -175,7 +175,7 @@ namespace EffectPack
                 // Off if game time is too low (prevents softlock)
                 if (sysTime.ElapsedTime < 2f)
                 {
-                    Base.Logger.LogMessage(Base.SetColor($"KillPlayer: Failed - Game time is below 2 seconds", Base.LightBlue));
+                    Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 

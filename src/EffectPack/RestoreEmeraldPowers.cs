@@ -48,17 +48,17 @@ namespace EffectPack
             {
                 if (Base.CooldownRestart)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - On Restart cooldown", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - On Restart cooldown", Base.LightBlue));
                     return EffectResult.Retry;
                 }
                 else if (Base.InLevelCutscene)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Level cutscene is active", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Level cutscene is active", Base.LightBlue));
                     return EffectResult.Retry;
                 }
                 else if (Base.IsLevelCompleted)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Signpost or Capsule hit", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Signpost or Capsule hit", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -67,20 +67,20 @@ namespace EffectPack
                 SysPauseManager sysPauseManagerInstance = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
                 if (sysPauseManagerInstance == null)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - SysPauseManager is null!", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - SysPauseManager is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (sysPauseManagerInstance.IsPause)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Game is paused", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Game is paused", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 GameSceneController gameSceneControllerInstance = GameSceneController.Instance;
                 if (gameSceneControllerInstance == null)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - GameSceneController is null!", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - GameSceneController is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -88,7 +88,7 @@ namespace EffectPack
                 // caught whichever of the two is set first.
                 if (gameSceneControllerInstance.isResultSequence || gameSceneControllerInstance.Sequence == GameSceneControllerBase.ESequence.ResultSequence)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Results screen is active", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Results screen is active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -98,34 +98,34 @@ namespace EffectPack
                 int emeraldCount = gameSceneControllerInstance.GetEmeraldNum();
                 if (emeraldCount == 0)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - No Emeralds acquired", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - No Emeralds acquired", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 // This level is excluded outright even when emeralds and disabled powers exist.
                 if (Base.ActiveLevel == GameLevel.GoldenCapital2)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Cannot use on GC2", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Cannot use on GC2", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 UIGameMain uiGameMainInstance = MonoSingleton<UIGameMain, ConstantBool._true, ConstantBool._false>.Instance;
                 if (uiGameMainInstance == null)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - UIGameMain is null!", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - UIGameMain is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 OriPlayer.PlayerBase playerInstance = gameSceneControllerInstance.LeaderPlayer;
                 if (playerInstance == null)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Player is null!", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Player is null!", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 if (!playerInstance.isActiveAndEnabled)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Player not active", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Player not active", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -136,12 +136,12 @@ namespace EffectPack
                     playerCurrentAction == EActionIndex.TweenRiderDead ||
                     playerCurrentAction == EActionIndex.BuddyDead)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Player is dead", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Player is dead", Base.LightBlue));
                     return EffectResult.Retry;
                 }
                 else if (playerCurrentAction == EActionIndex.GOAL)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Player is in goal state", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Player is in goal state", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
@@ -150,14 +150,14 @@ namespace EffectPack
                 OriPlayer.PlayerMain2D mainPlayer2DInstance = playerInstance.TryCast<OriPlayer.PlayerMain2D>();
                 if (mainPlayer2DInstance == null)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Player is not a valid 2D object", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Player is not a valid 2D object", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
                 OriPlayer.InputPlayerController inputPlayerControllerInstance = mainPlayer2DInstance.InputPlyCtlr;
                 if (inputPlayerControllerInstance == null)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Could not retrieve input status", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Could not retrieve input status", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -165,7 +165,7 @@ namespace EffectPack
                 // so it is retried instead.
                 if (!inputPlayerControllerInstance.playerPad.InputEnable)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - Player input is disabled", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - Player input is disabled", Base.LightBlue));
                     return EffectResult.Retry;
                 }
 
@@ -176,13 +176,13 @@ namespace EffectPack
                 // restore in this fight.
                 if (bossDisableEmeraldList.Count == 0)
                 {
-                    Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Failed - No Emerald Powers disabled", Base.LightBlue)}");
+                    Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Failed - No Emerald Powers disabled", Base.LightBlue));
                     return EffectResult.Unavailable;
                 }
 
                 // Runs only after every guard above has passed.
                 RestoreEmeralds(emeraldCount, uiGameMainInstance);
-                Base.Logger.LogMessage($"{Base.SetColor($"RestoreEmeraldPowers: Success", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("RestoreEmeraldPowers: Success", Base.LightBlue));
             }
             catch (System.Exception ex)
             {

@@ -25,50 +25,50 @@ namespace EffectPack
             // all-players path does not repeat them.
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - On Restart cooldown", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Level cutscene is active", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Signpost or Capsule hit", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             SysPauseManager sysPauseManagerInstance = MonoSingleton<SysPauseManager, ConstantBool._true, ConstantBool._false>.Instance;
             if (sysPauseManagerInstance == null)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - SysPauseManager is null!", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (sysPauseManagerInstance.IsPause)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Game is paused", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             GameSceneController gameSceneControllerInstance = GameSceneController.Instance;
             if (gameSceneControllerInstance == null)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - GameSceneController is null!", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             GameSceneTimeController gameSceneTimeControllerInstance = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
             if (gameSceneTimeControllerInstance == null)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Could not retrieve game time state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (gameSceneControllerInstance.isResultSequence || gameSceneControllerInstance.Sequence == GameSceneControllerBase.ESequence.ResultSequence)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Results screen is active", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
 
@@ -76,7 +76,7 @@ namespace EffectPack
             // reported unavailable.
             if (gameSceneTimeControllerInstance.ElapsedTime < 2f)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Game time is below 2 seconds", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -130,11 +130,11 @@ namespace EffectPack
 
             // Logs zone, character, action, ground attribute and position before the checks, so a
             // refused push can be traced to the exact state.
-            Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerCurrentAction} - Ground Collision state: {colliPathMesh?.attr ?? ColliPathMesh.EAttr.none} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue)}");
+            Base.Logger.LogMessage(Base.SetColor($"Reverse: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerCurrentAction} - Ground Collision state: {colliPathMesh?.attr ?? ColliPathMesh.EAttr.none} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player not active", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (
@@ -143,87 +143,87 @@ namespace EffectPack
                     playerCurrentAction == EActionIndex.BuddyDead
                     )
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is dead", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.GOAL)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in goal state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (playerCurrentAction == EActionIndex.SPAWN)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in spawn state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in spawn state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.GIMMICK_WAIT)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in level cutscene state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in level cutscene state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.WAIT)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.TweenRiderCpldepart || playerCurrentAction == EActionIndex.TweenRiderCplDead || playerCurrentAction == EActionIndex.TweenRiderCplRespawn)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in co-op death state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.SCR_SLID)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is on swing", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is on swing", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.PIPEENTRY || playerCurrentAction == EActionIndex.PIPE_EXIT)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in pipe", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in pipe", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.FORCED_ANM)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in a unique gimmick state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in a unique gimmick state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction >= EActionIndex.PEND_VERTICAL && playerCurrentAction <= EActionIndex.PEND_R)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in PF1 energy field state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in PF1 energy field state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction >= EActionIndex.FLOAT)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in CS mouse state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in CS mouse state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (playerCurrentAction == EActionIndex.EFFLO)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in EF air flow state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in EF air flow state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (colliPathMesh?.attr == ColliPathMesh.EAttr.tunnelTagIn || colliPathMesh?.attr == ColliPathMesh.EAttr.tunnelTagInOut)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is in a tunnel", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is in a tunnel", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             PlayerMain2D player2DInstance = targetPlayer.TryCast<PlayerMain2D>();
             if (player2DInstance == null)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is not a valid type for this effect. Must be: 2D", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             InputPlayerController inputPlayerControllerInstance = player2DInstance.InputPlyCtlr;
             if (inputPlayerControllerInstance == null)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Could not retrieve input status", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (!inputPlayerControllerInstance.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player input is disabled", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -232,7 +232,7 @@ namespace EffectPack
             float currentZVelocity = targetPlayer.transform.position.z;
             if (currentZVelocity != 0f && currentZVelocity != 3f && currentZVelocity != -3f)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is not in a safe Z axis state", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is not in a safe Z axis state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             
@@ -240,19 +240,19 @@ namespace EffectPack
             // accepted values.
             if (targetPlayer.VelocityZ != 0f)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is moving in the Z axis", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is moving in the Z axis", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             // Relies on the animation enum order between SNG01B and SNG03E.
             if (player2DInstance.crntAnimIndex >= PlayerBase.EAnimIndex.SNG01B && player2DInstance.crntAnimIndex <= PlayerBase.EAnimIndex.SNG03E)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is currently gliding", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is currently gliding", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (player2DInstance.IsOnWall)
             {
-                Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Failed - Player is currently on a wall", Base.LightBlue)}");
+                Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is currently on a wall", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -316,7 +316,7 @@ namespace EffectPack
             // Both values are passed by ref, so the call may change them; they are not read again
             // afterwards.
             player2DInstance.AddVelocityX(ref velocityX, ref velocityY);
-            Base.Logger.LogMessage($"{Base.SetColor($"Reverse: Success", Base.LightBlue)}");
+            Base.Logger.LogMessage(Base.SetColor("Reverse: Success", Base.LightBlue));
 
             return EffectResult.Success;
         }

@@ -79,8 +79,7 @@ namespace EffectPack
                                                 $" - Character: {targetPlayer.playerType}" +
                                                 $" - Player Action: {playerAction}" +
                                                 $" - Ground Collision state: {groundState}" +
-                                                $" - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}" +
-                                                $"", Base.LightBlue));
+                                                $" - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
 
             // Acceptable values for playerActive
             if (!targetPlayer.isActiveAndEnabled) { Base.Logger.LogMessage(Base.SetColor("Slap: Failed - Player not active", Base.LightBlue)); return EffectResult.Unavailable; }

@@ -197,7 +197,7 @@ namespace EffectPack
             // Flips the current state, so two triggers in a row bring input back to where it
             // started.
             Base.IsInputBlocked = !Base.IsInputBlocked;
-            Base.Logger.LogMessage(Base.SetColor($"ToggleControls: Success - " + (Base.IsInputBlocked ? "Game Input set to CC" : "Game Input set to real controller/keyboard"), Base.LightBlue));
+            Base.Logger.LogMessage(Base.SetColor("ToggleControls: Success - " + (Base.IsInputBlocked ? "Game Input set to CC" : "Game Input set to real controller/keyboard"), Base.LightBlue));
             return EffectResult.Success;
         }
     }

@@ -30,17 +30,17 @@ namespace EffectPack
             // means this attempt cannot succeed.
             if (Base.CooldownRestart)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - On Restart cooldown", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - On Restart cooldown", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (Base.InLevelCutscene)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Level cutscene is active", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Level cutscene is active", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (Base.IsLevelCompleted)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Signpost or Capsule hit", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Signpost or Capsule hit", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -49,36 +49,36 @@ namespace EffectPack
             var sysPauseManager = Moon.MonoSingleton<SysPauseManager, Moon.ConstantBool._true, Moon.ConstantBool._false>.Instance;
             if (sysPauseManager == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - SysPauseManager is null!", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - SysPauseManager is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (sysPauseManager.IsPause)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Game is paused", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Game is paused", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneController = GameSceneController.Instance;
             if (gameSceneController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - GameSceneController is null!", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - GameSceneController is null!", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             var gameSceneTimeController = Moon.MonoSingleton<GameSceneTimeController, Moon.ConstantBool._false, Moon.ConstantBool._false>.Instance;
             if (gameSceneTimeController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Could not retrieve game time state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Could not retrieve game time state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneControllerBase.ESequence.WaitPlayerResult)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Results screen is active", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Results screen is active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (gameSceneTimeController.ElapsedTime < 2f)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Game time is below 2 seconds", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Game time is below 2 seconds", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -143,57 +143,57 @@ namespace EffectPack
 
             if (!targetPlayer.isActiveAndEnabled)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player not active", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player not active", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (crntAction is EActionIndex.Dead or EActionIndex.OnDeadCommon or EActionIndex.OnDeadFall)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is dead", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is dead", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (crntAction == EActionIndex.GoalCallStart)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in goal state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in goal state", Base.LightBlue));
                 return EffectResult.Unavailable;
             }
             else if (crntAction == EActionIndex.EventDemo)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in level cutscene state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in level cutscene state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (crntAction == EActionIndex.SpStageExit)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is exiting a Special/Bonus stage", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (crntAction is EActionIndex.DeathRoot or EActionIndex.OnDeadPointCancel or EActionIndex.OnDeadPointRestartRequest)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in co-op death state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in co-op death state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (crntAction is EActionIndex.PipeInStart or EActionIndex.PipeOutStart)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in pipe", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in pipe", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (crntAction == EActionIndex.GimmickHold)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in a unique gimmick state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in a unique gimmick state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if ((int)crntAction is >= 77 and <= 79)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in PF1 energy field state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in PF1 energy field state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (crntAction == EActionIndex.EFAirFlow_Gliding)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in EF air flow state", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in EF air flow state", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (collisionAttr == ColliPathMesh.EAttr.TUNNELL || collisionAttr == ColliPathMesh.EAttr.TUNNELR)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is in a tunnel", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is in a tunnel", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
@@ -203,29 +203,29 @@ namespace EffectPack
             PlayerShooting playerShooting = targetPlayer.TryCast<PlayerShooting>();
             if (player2D == null && playerShooting == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player is not a valid type for this effect. Must be: 2D or Shooting", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player is not a valid type for this effect. Must be: 2D or Shooting", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             InputPlayerController inputPlayerController = targetPlayer.InputPlyCtlr;
             if (inputPlayerController == null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Could not retrieve input status", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
             else if (!inputPlayerController.playerPad.InputEnable)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Failed - Player input is disabled", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
             }
 
             if (playerShooting != null)
             {
-                Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Success - Player type is Shooting", Base.LightBlue));
+                Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Success - Player type is Shooting", Base.LightBlue));
                 return PlayerShootingCreate(targetPlayer);
             }
 
-            Base.Logger.LogMessage(Base.SetColor($"SpawnEnemy: Success - Player type is 2D", Base.LightBlue));
+            Base.Logger.LogMessage(Base.SetColor("SpawnEnemy: Success - Player type is 2D", Base.LightBlue));
             return Player2DCreate(targetPlayer);
         }
 

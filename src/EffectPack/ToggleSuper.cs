@@ -365,7 +365,7 @@ namespace EffectPack
             }
 
             // Log
-            Base.Logger.LogMessage(Base.SetColor($"ToggleSuper: Success"));
+            Base.Logger.LogMessage(Base.SetColor("ToggleSuper: Success"));
 
             return EffectResult.Success;
         }

@@ -126,7 +126,7 @@ namespace EvveTix.CrowdControl
             m_status = (uint)status;
             // Seconds become whole milliseconds, rounded to nearest: 1.5 gives 1500. Negative and
             // NaN give 0; values past the uint range throw OverflowException.
-            m_timeRemaining = (uint)(timeRemaining >= 0 ? System.Convert.ToUInt32(timeRemaining * 1000.0f) : 0);
+            m_timeRemaining = timeRemaining >= 0 ? System.Convert.ToUInt32(timeRemaining * 1000.0f) : 0;
         }
 
         /// <summary>
