@@ -25,14 +25,14 @@ internal static class ButtonPressBase
             Base.Logger.LogMessage("ButtonPress: Failed - On Restart cooldown".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
-        var instanceSysPause = SysPauseManager.Instance;
-        if (instanceSysPause == null) 
+        var pauseManager = SysPauseManager.Instance;
+        if (pauseManager == null) 
         {
             Base.Logger.LogMessage("ButtonPress: Failed - SysPauseManager is null!".SetColor(Base.LightBlue));
             return EffectResult.Retry;
         }
         // Paused and restart-cooldown states are temporary, so they return Retry.
-        if (instanceSysPause.IsPause) 
+        if (pauseManager.IsPause) 
         {
             Base.Logger.LogMessage("ButtonPress: Failed - Game is paused".SetColor(Base.LightBlue));
             return EffectResult.Retry;
@@ -90,10 +90,10 @@ internal static class ButtonPressBase
             return EffectResult.Retry;
         }
         // Only 2D, 3D and shooting player types accept the press.
-        var is2D = targetPlayer.TryCast<PlayerMain2D>();
-        var is3D = targetPlayer.TryCast<PlayerBase3D>();
-        var isShooting = targetPlayer.TryCast<PlayerShooting>();
-        if (is2D == null && is3D == null && isShooting == null)
+        var player2D = targetPlayer.TryCast<PlayerMain2D>();
+        var player3D = targetPlayer.TryCast<PlayerBase3D>();
+        var playerShooting = targetPlayer.TryCast<PlayerShooting>();
+        if (player2D == null && player3D == null && playerShooting == null)
         {
             Base.Logger.LogMessage("ButtonPress: Failed - Player is not a valid type for this effect. Must be: 2D, 3D, Shooting".SetColor(Base.LightBlue));
             return EffectResult.Retry;

@@ -242,14 +242,14 @@ namespace EffectPack
             }
 
             // Ground collision checks
-            ColliPathMesh? col = activePlayer.CurrentGroundColli;
+            ColliPathMesh? groundColli = activePlayer.CurrentGroundColli;
             // Casting 0 gives a default attribute when there is no ground collider. A player in
             // the air therefore never matches the tunnel attributes below.
-            ColliPathMesh.EAttr colTunnel = (ColliPathMesh.EAttr)0;
-            if (col != null) { colTunnel = col.attr; }
+            ColliPathMesh.EAttr groundAttr = (ColliPathMesh.EAttr)0;
+            if (groundColli != null) { groundAttr = groundColli.attr; }
             // Logged before the zone checks so that a refusal from them still records the position
             // and collision state that caused it.
-            Base.Logger.LogMessage(Base.SetColor($"ChangeCharacter: Zone: {Base.ActiveLevel} - Character: {activePlayer.playerType} - Player Action: {activePlayer.crntAction} - Ground Collision state: {colTunnel} - Player Position: {playerPos_X} {activePlayer.transform.position.y} {playerPos_Z}", Blue));
+            Base.Logger.LogMessage(Base.SetColor($"ChangeCharacter: Zone: {Base.ActiveLevel} - Character: {activePlayer.playerType} - Player Action: {activePlayer.crntAction} - Ground Collision state: {groundAttr} - Player Position: {playerPos_X} {activePlayer.transform.position.y} {playerPos_Z}", Blue));
 
             // Zone specific logic checks, some of these are duplicates of the earlier checks
             if (Base.ActiveLevel == GameLevel.LagoonCityAmy && playerPos_X > 26) // Bail if the player already passed a certain point in Amy's Moebius level
@@ -257,7 +257,7 @@ namespace EffectPack
                 Base.Logger.LogMessage(Base.SetColor("ChangeCharacter: Failed - Cannot change character past Amy Piggyback section", Blue));
                 return EffectResult.Unavailable;
             }
-            if (colTunnel == ColliPathMesh.EAttr.Collide_Tunnel || colTunnel == ColliPathMesh.EAttr.Collide_Tunnel_Semitransparent) // If we're in a tunnel, no tunnel changes
+            if (groundAttr == ColliPathMesh.EAttr.Collide_Tunnel || groundAttr == ColliPathMesh.EAttr.Collide_Tunnel_Semitransparent) // If we're in a tunnel, no tunnel changes
             {
                 Base.Logger.LogMessage(Base.SetColor("ChangeCharacter: Failed - Player is in a tunnel", Blue));
                 return EffectResult.Retry;
@@ -362,7 +362,7 @@ namespace EffectPack
             bool isBarrier = activePlayer.IsBarrierState;
             float invincibilityTime = activePlayer.invincibleItemSec;
             float speedShoesTime = activePlayer.speedUpSec;
-            bool IsFlyingSaucerHandler = activePlayer.IsRideOnFlyingSaucer;
+            bool isOnFlyingSaucer = activePlayer.IsRideOnFlyingSaucer;
             // This copy of the X position was taken before the swap. The saucer range check uses
             // it, not the new player's position.
             float playerXPos = playerPos_X;
@@ -375,12 +375,12 @@ namespace EffectPack
                 // all force the saucer handling on, while X of 0 does not.
                 if ((playerXPos >= -38 && playerXPos <= -10) || (playerXPos >= 47 && playerXPos <= 160))
                 {
-                    IsFlyingSaucerHandler = true;
+                    isOnFlyingSaucer = true;
                 }
             }
 
             // Dumb code to reverse player velocity if they're facing the other way and we're on a slope
-            if (activePlayer.direType == UnitObjBase.EDirectionType.Right && col != null)
+            if (activePlayer.direType == UnitObjBase.EDirectionType.Right && groundColli != null)
             {
                 if (velocityX < 0)
                 {
@@ -430,12 +430,12 @@ namespace EffectPack
                     newActivePlayer.VelocityY = 0;
                     newActivePlayer.VelocityZ = 0;
                     newActivePlayer.nextAction = PlayerBase.EActionIndex.Jump;
-                    bool IsBarrierLocal = false;
+                    bool isActive = false;
                     newActivePlayer.IsEventPlayer = false;
                     newActivePlayer.transform.position = activePlayer.transform.position;
-                    newActivePlayer.ApplyBarrier(ref IsBarrierLocal);
-                    newActivePlayer.ApplySpeedUp(ref IsBarrierLocal, 30);
-                    newActivePlayer.ApplyInbincible(ref IsBarrierLocal, false);
+                    newActivePlayer.ApplyBarrier(ref isActive);
+                    newActivePlayer.ApplySpeedUp(ref isActive, 30);
+                    newActivePlayer.ApplyInbincible(ref isActive, false);
                     newActivePlayer.gameObject.SetActive(true);
                 }
                 // The old player is hidden only after its replacement is in place. If an exception
@@ -449,8 +449,8 @@ namespace EffectPack
                 Base.PreventRestart = true;
                 // Any ID outside 0 to 4 gives an empty name. The switch above already rejects such
                 // IDs.
-                string CharaName = characterID switch { 0 => "Sonic", 1 => "Tails", 2 => "Knuckles", 3 => "Amy", 4 => "Trip", _ => "" };
-                Base.Logger.LogWarning(Base.SetColor($"ChangeCharacter: Failed to spawn character {CharaName}", Yellow));
+                string characterName = characterID switch { 0 => "Sonic", 1 => "Tails", 2 => "Knuckles", 3 => "Amy", 4 => "Trip", _ => "" };
+                Base.Logger.LogWarning(Base.SetColor($"ChangeCharacter: Failed to spawn character {characterName}", Yellow));
                 return EffectResult.Unavailable;
             }
 
@@ -463,7 +463,7 @@ namespace EffectPack
 
             // This flag is true either because the old player was riding a saucer or because of
             // the Golden Capital X ranges above.
-            if (IsFlyingSaucerHandler) // Make sure player can enter certain doors after character change
+            if (isOnFlyingSaucer) // Make sure player can enter certain doors after character change
             {
                 // The rider is attached at the checkpoint position, which equals the old player's
                 // position at the time of the swap.
@@ -600,7 +600,7 @@ namespace EffectPack
                 bool isBarrier = activePlayer.IsBarrierState;
                 float invincibilityTime = activePlayer.invincibleItemSec;
                 float speedShoesTime = activePlayer.speedUpSec;
-                bool IsFlyingSaucerHandler = activePlayer.IsRideOnFlyingSaucer;
+                bool isOnFlyingSaucer = activePlayer.IsRideOnFlyingSaucer;
                 // The X position is read straight from the transform here, because this method has
                 // no earlier position read.
                 float playerXPos = activePlayer.transform.position.x;
@@ -611,7 +611,7 @@ namespace EffectPack
                 {
                     if ((playerXPos >= -38 && playerXPos <= -10) || (playerXPos >= 47 && playerXPos <= 160))
                     {
-                        IsFlyingSaucerHandler = true;
+                        isOnFlyingSaucer = true;
                     }
                 }
                 
@@ -650,12 +650,12 @@ namespace EffectPack
                         newActivePlayer.VelocityY = 0;
                         newActivePlayer.VelocityZ = 0;
                         newActivePlayer.nextAction = PlayerBase.EActionIndex.Jump;
-                        bool IsBarrierLocal = false;
+                        bool isActive = false;
                         newActivePlayer.IsEventPlayer = false;
                         newActivePlayer.transform.position = activePlayer.transform.position;
-                        newActivePlayer.ApplyBarrier(ref IsBarrierLocal);
-                        newActivePlayer.ApplySpeedUp(ref IsBarrierLocal, 30);
-                        newActivePlayer.ApplyInbincible(ref IsBarrierLocal, false);
+                        newActivePlayer.ApplyBarrier(ref isActive);
+                        newActivePlayer.ApplySpeedUp(ref isActive, 30);
+                        newActivePlayer.ApplyInbincible(ref isActive, false);
                         newActivePlayer.gameObject.SetActive(true);
                     }
                     activePlayer.gameObject.SetActive(false);
@@ -663,8 +663,8 @@ namespace EffectPack
                 catch
                 {
                     Base.PreventRestart = true;
-                    string CharaName = characterID switch { 0 => "Sonic", 1 => "Tails", 2 => "Knuckles", 3 => "Amy", 4 => "Trip", _ => "" };
-                    Base.Logger.LogWarning(Base.SetColor($"ChangeCharacter: Failed to spawn character {CharaName}", Yellow));
+                    string characterName = characterID switch { 0 => "Sonic", 1 => "Tails", 2 => "Knuckles", 3 => "Amy", 4 => "Trip", _ => "" };
+                    Base.Logger.LogWarning(Base.SetColor($"ChangeCharacter: Failed to spawn character {characterName}", Yellow));
                     return false;
                 }
 
@@ -673,7 +673,7 @@ namespace EffectPack
                 // All character change processes done, now set up the new player
                 MonoSingleton<CinemachineCamera2DManager, ConstantBool._false, ConstantBool._false>.Instance.FollowStart(); // Fix camera
 
-                if (IsFlyingSaucerHandler) // Make sure player can enter certain doors after character change
+                if (isOnFlyingSaucer) // Make sure player can enter certain doors after character change
                 {
                     GmkFlyingSaucer? saucerRide = MonoSingleton<GmkFlyingSaucerBastion, ConstantBool._false, ConstantBool._false>.Instance.DirectRider(_checkPoint.transform.position, null, newActivePlayer);
                     if (saucerRide != null)

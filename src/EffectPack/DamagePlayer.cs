@@ -348,8 +348,8 @@ namespace EffectPack
 
             // Only exact Z values 0, 3 and -3 pass; any position in between, such as 1.5, is
             // treated as mid-transition and retried.
-            float hasZCollision = targetPlayer.transform.position.z;
-            if (hasZCollision != 0f && hasZCollision != 3f && hasZCollision != -3f)
+            float positionZ = targetPlayer.transform.position.z;
+            if (positionZ != 0f && positionZ != 3f && positionZ != -3f)
             {
                 Base.Logger.LogMessage(Base.SetColor("DamagePlayer: Failed - Player is not in a safe Z axis state", Base.LightBlue));
                 return EffectResult.Retry;

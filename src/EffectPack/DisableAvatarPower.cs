@@ -111,9 +111,9 @@ namespace EffectPack
 
                 // Only the first emerald select UI is checked; an Avatar entry there means the
                 // power is already disabled, so nothing more is done.
-                foreach (var playerEmeraldList in uiGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList)
+                foreach (var disabledEmerald in uiGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList)
                 {
-                    if (playerEmeraldList == OriPlayer.PlayerBase.EEmerald.Avatar)
+                    if (disabledEmerald == OriPlayer.PlayerBase.EEmerald.Avatar)
                     {
                         Base.Logger.LogMessage(Base.SetColor("DisableAvatarPower: Failed - Avatar already disabled", Base.LightBlue));
                         // A cancelled selection still changed the game, so that is no refund.

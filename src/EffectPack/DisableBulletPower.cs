@@ -135,9 +135,9 @@ namespace EffectPack
 
                 // Retrieve UIGameMain UI - required to check/update disabled status and retrieve player list
 
-                var UIGameMain = MonoSingleton<UIGameMain, ConstantBool._true, ConstantBool._false>.Instance;
+                var uiGameMain = MonoSingleton<UIGameMain, ConstantBool._true, ConstantBool._false>.Instance;
 
-                if (UIGameMain == null)
+                if (uiGameMain == null)
                 {
                     Base.Logger.LogMessage(Base.SetColor("DisableBulletPower: Failed - UIGameMain is null!", Base.LightBlue));
                     return EffectResult.Retry;
@@ -162,7 +162,7 @@ namespace EffectPack
 
 
                 // Abort if Emerald Power is already disabled
-                foreach (var indicator in UIGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList)
+                foreach (var indicator in uiGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList)
                 {
                     // Only the first select UI's disable list is read. If Bullet is already
                     // listed, a second disable would do nothing, so the viewer is refunded
@@ -178,7 +178,7 @@ namespace EffectPack
 
                 // Marks Bullet inactive in the boss-battle emerald UI. This is the only persistent
                 // "disabled" state the effect sets when no player currently has it running.
-                UIGameMain.SetBossBattleChaosEmeraldActiveUI(EEmerald.Bullet, false);
+                uiGameMain.SetBossBattleChaosEmeraldActiveUI(EEmerald.Bullet, false);
             }
             catch (Exception e)
             {

@@ -116,9 +116,9 @@ namespace EffectPack
 
 
                 // Retrieve in-game time progression
-                var ticks = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
+                var gameSceneTimeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
 
-                if (ticks == null)
+                if (gameSceneTimeController == null)
                 {
                     Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Could not retrieve game time state", Base.LightBlue));
                     return EffectResult.Retry;
@@ -136,7 +136,7 @@ namespace EffectPack
 
                 // Abort if < 2 seconds have elapsed since level start
 
-                if (ticks.ElapsedTime < 2f)
+                if (gameSceneTimeController.ElapsedTime < 2f)
                 {
                     Base.Logger.LogMessage(Base.SetColor("DisableControls: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;

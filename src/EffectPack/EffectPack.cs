@@ -361,11 +361,11 @@ namespace EffectPack
                 // The result starts as Retry and becomes Success if at least one player succeeds.
                 // An empty player list, or a list of only nulls, gives Retry.
                 EffectResult result = EffectResult.Retry;
-                foreach (PlayerBase playerB in gameSceneController.GetPlayerList())
+                foreach (PlayerBase player in gameSceneController.GetPlayerList())
                 {
-                    if (playerB != null)
+                    if (player != null)
                     {
-                        if (Apply(playerB, emeraldPower) == EffectResult.Success)
+                        if (Apply(player, emeraldPower) == EffectResult.Success)
                         {
                             result = EffectResult.Success;
                         }
@@ -514,18 +514,18 @@ namespace EffectPack
             }
 
             // Shield is the fallback, so 0, negatives and values of 4 or more all select Shield.
-            PlayerBase.EEmerald tempEmerald = PlayerBase.EEmerald.Shield;
-            if (emeraldPower == 1) { tempEmerald = PlayerBase.EEmerald.Lightning; }
-            if (emeraldPower == 2) { tempEmerald = PlayerBase.EEmerald.Attack; }
-            if (emeraldPower == 3) { tempEmerald = PlayerBase.EEmerald.Water; }
+            PlayerBase.EEmerald selectedEmerald = PlayerBase.EEmerald.Shield;
+            if (emeraldPower == 1) { selectedEmerald = PlayerBase.EEmerald.Lightning; }
+            if (emeraldPower == 2) { selectedEmerald = PlayerBase.EEmerald.Attack; }
+            if (emeraldPower == 3) { selectedEmerald = PlayerBase.EEmerald.Water; }
 
             // Only the first select UI's boss-disabled list is read. An empty
             // chaosEmeraldSelectUIs array throws here, and this method catches nothing, so the
             // caller's handler decides the result.
-            List<PlayerBase.EEmerald>.Enumerator bossEmerald = uiGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList.GetEnumerator();
-            while (bossEmerald.MoveNext())
+            List<PlayerBase.EEmerald>.Enumerator bossDisabledEmeralds = uiGameMain.chaosEmeraldSelectUIs[0].chaosEmeraldSelectUIs.bossDisableEmerarldList.GetEnumerator();
+            while (bossDisabledEmeralds.MoveNext())
             {
-                if (bossEmerald.Current == tempEmerald)
+                if (bossDisabledEmeralds.Current == selectedEmerald)
                 {
                     Base.Logger.LogMessage(Base.SetColor("UseEmeraldPower: Failed - Emerald Power already used", Base.LightBlue));
                     return EffectResult.Unavailable;
@@ -534,8 +534,8 @@ namespace EffectPack
 
             // The emerald is set on the 2D player and notified on the base player before the
             // button press below uses it.
-            player2D.SetSelectedEmeType(ref tempEmerald);
-            targetPlayer.NotifySelectedEmeraldManual(ref tempEmerald);
+            player2D.SetSelectedEmeType(ref selectedEmerald);
+            targetPlayer.NotifySelectedEmeraldManual(ref selectedEmerald);
 
             // This simulates holding Y. The coroutine started next releases it.
             inputPlayerController.playerPad.nowPad.UpdateButton(Button.Y);

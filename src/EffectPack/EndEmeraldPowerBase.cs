@@ -81,9 +81,9 @@ namespace EffectPack
 
 
                 // Retrieve in-game time progression
-                var ticks = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
+                var timeController = MonoSingleton<GameSceneTimeController, ConstantBool._false, ConstantBool._false>.Instance;
 
-                if (ticks == null)
+                if (timeController == null)
                 {
                     Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Could not retrieve game time state", Base.LightBlue));
                     return EffectResult.Retry;
@@ -101,7 +101,7 @@ namespace EffectPack
 
                 // Abort if < 2 seconds have elapsed since level start
 
-                if (ticks.ElapsedTime < 2f)
+                if (timeController.ElapsedTime < 2f)
                 {
                     Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
@@ -222,10 +222,10 @@ namespace EffectPack
 
             if (isSupered == true)
             {
-                bool angleMove = false;
+                bool enableSuper = false;
                 // Leaving super form takes priority over the emerald check. A super player counts
                 // as success even when no emerald state is running.
-                player2D.ChangeSuper(ref angleMove);
+                player2D.ChangeSuper(ref enableSuper);
                 player2D.ResetSelectedEmeraldAll();
                 player2D.emeraldActiveSec = 0;
                 Base.Logger.LogMessage(Base.SetColor("EndEmeraldPower: Success - Detected Super usage", Base.LightBlue));

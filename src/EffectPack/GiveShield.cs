@@ -175,8 +175,8 @@ namespace EffectPack
             }
             // ApplyBarrier takes its flag by ref, so it needs a local. The value after the call is
             // not read.
-            bool autoBarrier = true;
-            player.ApplyBarrier(ref autoBarrier);
+            bool isBarrier = true;
+            player.ApplyBarrier(ref isBarrier);
 
             Base.Logger.LogMessage(Base.SetColor("GiveShield: Success", Base.LightBlue));
             return EffectResult.Success;

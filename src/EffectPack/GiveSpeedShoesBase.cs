@@ -159,8 +159,8 @@ namespace EffectPack
             }
             // ApplySpeedUp takes the flag by ref, so it must be a local. Its value after the call
             // is not read.
-            bool autoDelete = true;
-            player.ApplySpeedUp(ref autoDelete);
+            bool isActive = true;
+            player.ApplySpeedUp(ref isActive);
 
             Base.Logger.LogMessage(Base.SetColor("GiveSpeedShoes: Success", Base.LightBlue));
             return EffectResult.Success;

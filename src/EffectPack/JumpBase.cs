@@ -52,8 +52,8 @@ internal static class JumpBase
             return EffectResult.Retry;
         }
 
-        var gm = GameSceneController.Instance;
-        if (gm == null)
+        var gameSceneController = GameSceneController.Instance;
+        if (gameSceneController == null)
         {
             Base.Logger.LogMessage(Base.SetColor("Jump: Failed - GameSceneController is null!"));
             return EffectResult.Retry;
@@ -68,7 +68,7 @@ internal static class JumpBase
 
         // Only the results screen answers Unavailable at scene level, because the level is over
         // and waiting will not help.
-        if (gm.isResultSequence || gm.Sequence == GameSceneControllerBase.ESequence.RESULT)
+        if (gameSceneController.isResultSequence || gameSceneController.Sequence == GameSceneControllerBase.ESequence.RESULT)
         {
             Base.Logger.LogMessage(Base.SetColor("Jump: Failed - Results screen is active"));
             return EffectResult.Unavailable;
@@ -84,7 +84,7 @@ internal static class JumpBase
         // In battle mode, playerID and all are ignored and the leader always jumps.
         if (Base.InBattleMode)
         {
-            return Apply(gm.LeaderPlayer);
+            return Apply(gameSceneController.LeaderPlayer);
         }
 
         if (all)
@@ -92,7 +92,7 @@ internal static class JumpBase
             // The result starts as Retry, so it stays Retry when the list is empty or every player
             // fails. One success is enough for Success.
             var result = EffectResult.Retry;
-            foreach (var player in gm.GetPlayerList())
+            foreach (var player in gameSceneController.GetPlayerList())
             {
                 if (player == null) continue;
                 if (Apply(player) == EffectResult.Success)
@@ -106,7 +106,7 @@ internal static class JumpBase
 
         // GetPlayerID is assumed to map the index to a player. A null player is handled by the
         // overload as Retry.
-        return Apply(gm.GetPlayerID(playerID));
+        return Apply(gameSceneController.GetPlayerID(playerID));
     }
 
     /// <summary>
@@ -221,14 +221,14 @@ internal static class JumpBase
             return EffectResult.Retry;
         }
 
-        var inPlayerInputCtlr = player2D.InputPlyCtlr;
-        if (inPlayerInputCtlr == null)
+        var inputPlayerController = player2D.InputPlyCtlr;
+        if (inputPlayerController == null)
         {
             Base.Logger.LogMessage(Base.SetColor("Jump: Failed - Could not retrieve input status"));
             return EffectResult.Retry;
         }
 
-        if (!inPlayerInputCtlr.playerPad.InputEnable)
+        if (!inputPlayerController.playerPad.InputEnable)
         {
             Base.Logger.LogMessage(Base.SetColor("Jump: Failed - Player input is disabled"));
             return EffectResult.Retry;

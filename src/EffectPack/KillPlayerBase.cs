@@ -169,11 +169,11 @@ namespace EffectPack
             // If a 2D character
             else
             {                    
-                var sysTime = GameSceneTimeController.Instance;
-                if (sysTime == null) return EffectResult.Retry;
+                var timeController = GameSceneTimeController.Instance;
+                if (timeController == null) return EffectResult.Retry;
 
                 // Off if game time is too low (prevents softlock)
-                if (sysTime.ElapsedTime < 2f)
+                if (timeController.ElapsedTime < 2f)
                 {
                     Base.Logger.LogMessage(Base.SetColor("KillPlayer: Failed - Game time is below 2 seconds", Base.LightBlue));
                     return EffectResult.Retry;
@@ -184,10 +184,10 @@ namespace EffectPack
                 // The reflected method may take parameters. Each one is filled with Type.Missing
                 // so that declared defaults apply, for example 2 parameters give {Missing,
                 // Missing}. A parameterless method is invoked with null.
-                int parameters = KillPlayer.SetSandwichedDeadMethod.GetParameters().Length;
-                if (parameters != 0)
+                int parameterCount = KillPlayer.SetSandwichedDeadMethod.GetParameters().Length;
+                if (parameterCount != 0)
                 {
-                    KillPlayer.SetSandwichedDeadMethod.Invoke(player2D, Enumerable.Repeat(Type.Missing, parameters).ToArray());
+                    KillPlayer.SetSandwichedDeadMethod.Invoke(player2D, Enumerable.Repeat(Type.Missing, parameterCount).ToArray());
                 }
                 else
                 {

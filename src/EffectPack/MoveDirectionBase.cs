@@ -135,15 +135,15 @@ namespace EffectPack
                 return EffectResult.Retry;
             }
 
-            var inputPlayer = targetPlayer.InputPlyCtlr;
-            if (inputPlayer == null)
+            var inputPlayerController = targetPlayer.InputPlyCtlr;
+            if (inputPlayerController == null)
             {
                 Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Could not retrieve input status", Base.LightBlue));
                 return EffectResult.Retry;
             }
             // The pad reports input disabled while the game itself withholds control, so the
             // effect waits for control to return.
-            if (inputPlayer.playerPad.InputEnable == false)
+            if (inputPlayerController.playerPad.InputEnable == false)
             {
                 Base.Logger.LogMessage(Base.SetColor("MoveDirection: Failed - Player input is disabled", Base.LightBlue));
                 return EffectResult.Retry;
@@ -152,19 +152,19 @@ namespace EffectPack
             // Direction - 1: Right, 2:Left, 3: Up, 4: Down
             if (direction == 1)
             {
-                inputPlayer.playerPad.nowPad.analogL = Vector2.right;
+                inputPlayerController.playerPad.nowPad.analogL = Vector2.right;
             }
             else if (direction == 2)
             {
-                inputPlayer.playerPad.nowPad.analogL = Vector2.left;
+                inputPlayerController.playerPad.nowPad.analogL = Vector2.left;
             }
             else if (direction == 3)
             {
-                inputPlayer.playerPad.nowPad.analogL = Vector2.up;
+                inputPlayerController.playerPad.nowPad.analogL = Vector2.up;
             }
             else if (direction == 4)
             {
-                inputPlayer.playerPad.nowPad.analogL = Vector2.down;
+                inputPlayerController.playerPad.nowPad.analogL = Vector2.down;
             }     
 
             Base.Logger.LogMessage(Base.SetColor("MoveDirection: Success", Base.LightBlue));

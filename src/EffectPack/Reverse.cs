@@ -227,10 +227,9 @@ namespace EffectPack
                 return EffectResult.Retry;
             }
 
-            // Despite its name this holds the Z position, not a velocity; only Z positions 0, 3
-            // and -3 are accepted.
-            float currentZVelocity = targetPlayer.transform.position.z;
-            if (currentZVelocity != 0f && currentZVelocity != 3f && currentZVelocity != -3f)
+            // Only Z positions 0, 3 and -3 are accepted.
+            float positionZ = targetPlayer.transform.position.z;
+            if (positionZ != 0f && positionZ != 3f && positionZ != -3f)
             {
                 Base.Logger.LogMessage(Base.SetColor("Reverse: Failed - Player is not in a safe Z axis state", Base.LightBlue));
                 return EffectResult.Retry;

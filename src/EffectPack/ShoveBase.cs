@@ -57,17 +57,17 @@ namespace EffectPack
                 // The starting value is Retry, so an empty player list, or a list where every
                 // player fails, asks for a retry. One success among the players is enough to
                 // report Success.
-                var oneSucceded = EffectResult.Retry;
+                var result = EffectResult.Retry;
                 foreach (var player in gameController.GetPlayerList())
                 {
                     // Individual results other than Success are dropped. For example, a player who
                     // returns Unavailable does not change the overall result.
                     if (player != null && Apply(player) == EffectResult.Success)
                     {
-                        oneSucceded = EffectResult.Success;
+                        result = EffectResult.Success;
                     }
                 }
-                return oneSucceded;
+                return result;
             }
             // In single-player mode, playerID is the zero-based slot number: 0 is Player 1 and 3
             // is Player 4. A null result from GetPlayerID is handled by the null check in the

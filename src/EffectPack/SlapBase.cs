@@ -47,15 +47,15 @@ namespace EffectPack
             {
                 // Retry is the default, so the result is Success if at least one player was
                 // slapped, and Retry otherwise, including when the list is empty.
-                var oneSucceded = EffectResult.Retry;
+                var result = EffectResult.Retry;
                 foreach (var player in gameController.GetPlayerList())
                 {
                     if (player != null && Apply(player) == EffectResult.Success)
                     {
-                        oneSucceded = EffectResult.Success;
+                        result = EffectResult.Success;
                     }
                 }
-                return oneSucceded;
+                return result;
             }
             return Apply(gameController.GetPlayerID(playerID));  
         }

@@ -137,7 +137,7 @@ namespace EffectPack
         {
           // Starts as Retry and becomes Success once any one player gets a bumper, so one valid
           // player is enough for the whole request to succeed.
-          EffectResult allResults = EffectResult.Retry;
+          EffectResult result = EffectResult.Retry;
 
           foreach (OriPlayer.PlayerBase player in gameSceneController.GetPlayerList())
           {
@@ -146,10 +146,10 @@ namespace EffectPack
               continue;
 
             if (Apply(player) == EffectResult.Success) // At least 1 player got Bumper spawned
-              allResults = EffectResult.Success;
+              result = EffectResult.Success;
           }
 
-          return allResults;
+          return result;
         }
         else
         {

@@ -118,9 +118,9 @@ namespace EffectPack
                 // Unavailable is reported as Retry.
                 EffectResult result = EffectResult.Retry;
 
-                foreach (var playerController in gameSceneController.GetPlayerList())
+                foreach (var player in gameSceneController.GetPlayerList())
                 {
-                    if (playerController is not null && Apply(playerController) == EffectResult.Success)
+                    if (player is not null && Apply(player) == EffectResult.Success)
                     {
                         result = EffectResult.Success;
                     }
@@ -314,7 +314,7 @@ namespace EffectPack
             }
 
             // Check if the player is in a special pixel state
-            bool inExceptionState = targetPlayer.playerID switch
+            bool inCyberPixelState = targetPlayer.playerID switch
             {
                 0 => Base.InCyberPixelP1,
                 1 => Base.InCyberPixelP2,
@@ -324,7 +324,7 @@ namespace EffectPack
             };
 
             // If player is in a special pixel state, abort
-            if (inExceptionState)
+            if (inCyberPixelState)
             {
                 Base.Logger.LogMessage(Base.SetColor("ToggleSuper: Failed - Player in special Pixel state"));
                 return EffectResult.Unavailable;
