@@ -368,7 +368,7 @@ namespace EffectPack
             float playerXPos = playerPos_X;
             UnitObjBase.EDirectionType playerDirectionType = activePlayer.DireType;
 
-            // Lagoon City/Trip Lagoon City hard coded logic check
+            // Golden Capital/Trip Golden Capital hard coded logic check
             if (Base.ActiveLevel == GameLevel.GoldenCapital2 || Base.ActiveLevel == GameLevel.GoldenCapital3_Trip)
             {
                 // Both ranges include their ends. For example, X values of -38, -10, 47 and 160
@@ -606,7 +606,7 @@ namespace EffectPack
                 float playerXPos = activePlayer.transform.position.x;
                 UnitObjBase.EDirectionType playerDirectionType = activePlayer.DireType;
 
-                // Lagoon City/Trip Lagoon City hard coded logic check
+                // Golden Capital/Trip Golden Capital hard coded logic check
                 if (Base.ActiveLevel == GameLevel.GoldenCapital2 || Base.ActiveLevel == GameLevel.GoldenCapital3_Trip)
                 {
                     if ((playerXPos >= -38 && playerXPos <= -10) || (playerXPos >= 47 && playerXPos <= 160))

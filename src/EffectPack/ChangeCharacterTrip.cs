@@ -22,7 +22,7 @@ namespace EffectPack
         {
             try
             {
-                // The argument 4 selects this character; index 3 is used by none of these effects.
+                // The argument 4 selects this character.
                 return ChangeCharacterBase.Apply(4);
             }
             catch (System.Exception ex)

@@ -155,8 +155,7 @@ namespace EffectPack
                         // RemoveEmeraldFromPlayer returns true only when Bullet was the running
                         // power. Clearing a pending selection returns false, so the loop goes on
                         // and the UI disable still happens.
-                        var result = RemoveEmeraldFromPlayer(player);
-                        if (result) return EffectResult.Success;
+                        if (RemoveEmeraldFromPlayer(player)) return EffectResult.Success;
                     }
                 }
 

@@ -123,8 +123,7 @@ namespace EffectPack
                 {
                     if (player != null)
                     {
-                        var res = Apply(player);
-                        if (res == EffectResult.Success) result = EffectResult.Success;
+                        if (Apply(player) == EffectResult.Success) result = EffectResult.Success;
                     }
                 }
 

@@ -23,7 +23,7 @@ namespace EffectPack
         // Direction - 1: Right, 2:Left, 3: Up, 4: Down
         public static EffectResult Apply(int direction, int playerID = 0, bool all = false)
         {
-            // Off if control input is blocked by another effect
+            // Off unless control input is blocked by the Toggle Controls effect
             if (Base.IsInputBlocked == false)
             {
                 Base.Logger.LogWarning(Base.SetColor("MoveDirection: Failed - Player input is not blocked. Run 'Toggle Controls - STREAMER USE' effect", "38;2;255;255;0m"));

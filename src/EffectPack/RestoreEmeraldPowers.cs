@@ -41,9 +41,6 @@ namespace EffectPack
         // screen, no emeralds, the GoldenCapital2 level, goal).
         public override EffectResult OnTriggerEffect(CCEffectInstance effectInstance)
         {
-            // Only returned if every guard passes and RestoreEmeralds completes without throwing.
-            EffectResult result = EffectResult.Success;
-
             try
             {
                 if (Base.CooldownRestart)
@@ -192,7 +189,8 @@ namespace EffectPack
                 return EffectResult.Retry;
             }
 
-            return result;
+            // Only reached if every guard passes and RestoreEmeralds completes without throwing.
+            return EffectResult.Success;
         }
 
         // Resets the first emeraldCount powers in a fixed order: S_0, FREEZING, ROTOR, AMY,

@@ -49,10 +49,10 @@ namespace EffectPack
             // while the level is still starting up.
             if (gameTime.ElapsedTime < 2.0f) { Base.Logger.LogMessage(Base.SetColor("Shove: Failed - Game time is below 2 seconds", Base.LightBlue)); return EffectResult.Retry; }
 
-            /// Battle Mode only applies the effect to the Leader if BatleMode is active
+            // Battle Mode only applies the effect to the Leader if BattleMode is active
             if (Base.InBattleMode) return Apply(gameController.LeaderPlayer);
 
-            ///The All Players variant of this effect applies it to every player.
+            // The All Players variant of this effect applies it to every player.
             if (all) {
                 // The starting value is Retry, so an empty player list, or a list where every
                 // player fails, asks for a retry. One success among the players is enough to

@@ -39,10 +39,10 @@ namespace EffectPack
 
             if(gameTime.ElapsedTime < 2.0f) { Base.Logger.LogMessage(Base.SetColor("Slap: Failed - Game time is below 2 seconds", Base.LightBlue)); return EffectResult.Retry; }
 
-            /// Battle Mode only applies the effect to the Leader if BatleMode is active
+            // Battle Mode only applies the effect to the Leader if BattleMode is active
             if (Base.InBattleMode) return Apply(gameController.LeaderPlayer);
 
-            ///The All Players variant of this effect applies it to every player.
+            // The All Players variant of this effect applies it to every player.
             if (all)
             {
                 // Retry is the default, so the result is Success if at least one player was

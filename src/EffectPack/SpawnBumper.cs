@@ -80,7 +80,7 @@ namespace EffectPack
       }
 
       if (gameSceneTimeController.ElapsedTime < 2f)
-      { // Not doing anything until 3rd second into the act, otherwise a game crash could occur
+      { // Not doing anything until 2 seconds into the act, otherwise a game crash could occur
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Game time is below 2 seconds", Base.LightBlue));
         return EffectResult.Retry;
       }
