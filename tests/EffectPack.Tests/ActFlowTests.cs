@@ -12,7 +12,7 @@ using static EvveTix.CrowdControl.EffectStatus;
 namespace EffectPack.Tests;
 
 /// <summary>
-/// Jobs 3, 4 and 11: the game-state hooks, the results screen, Win, Restart and Change Character.
+/// The game-state hooks, the results screen, Win, Restart and Change Character.
 /// </summary>
 [Collection("game")]
 public class ActFlowTests(GameFixture game)

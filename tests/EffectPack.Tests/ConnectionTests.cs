@@ -14,7 +14,7 @@ using static EvveTix.CrowdControl.EffectStatus;
 namespace EffectPack.Tests;
 
 /// <summary>
-/// Job 2: request handling over the connection, and the menu states.
+/// Request handling over the connection, and the menu states.
 /// </summary>
 [Collection("game")]
 public class ConnectionTests(GameFixture game)
@@ -196,7 +196,7 @@ public class ConnectionTests(GameFixture game)
 }
 
 /// <summary>
-/// Job 12: the client's data helpers.
+/// The client's data helpers.
 /// </summary>
 public class DataHelperTests
 {

@@ -11,7 +11,7 @@ using static EvveTix.CrowdControl.EffectStatus;
 namespace EffectPack.Tests;
 
 /// <summary>
-/// Jobs 9 and 10: emerald powers, super form and the chat plays.
+/// Emerald powers, super form and the chat plays.
 /// </summary>
 [Collection("game")]
 public class EmeraldAndChatTests(GameFixture game)

@@ -12,8 +12,8 @@ using static EvveTix.CrowdControl.EffectStatus;
 namespace EffectPack.Tests;
 
 /// <summary>
-/// Jobs 5 to 8: rings, shield, invincibility, magnet, speed shoes, damage, kill, jump, shove,
-/// slap, reverse, spawn enemy and spawn bumper, and the rules every family rests on.
+/// Rings, shield, invincibility, magnet, speed shoes, damage, kill, jump, shove, slap,
+/// reverse, spawn enemy and spawn bumper, and the rules every family rests on.
 /// </summary>
 [Collection("game")]
 public class PlayerEffectTests(GameFixture game)
