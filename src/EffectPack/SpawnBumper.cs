@@ -171,7 +171,7 @@ namespace EffectPack
         return EffectResult.Retry;
       }
 
-      OriPlayer.PlayerBase.EActionIndex playerState = targetPlayer.crntAction;
+      OriPlayer.PlayerBase.EActionIndex playerAction = targetPlayer.crntAction;
       OriColli.ColliPathMesh colliPathMesh = targetPlayer.CurrentGroundColli;
       // Zero stands for an unknown ground attribute when the player has no ground collision, for
       // example while airborne.
@@ -181,7 +181,7 @@ namespace EffectPack
         colliState = colliPathMesh.attr;
       }
 
-      Base.Logger.LogMessage(Base.SetColor($"SpawnBumper: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerState} - Ground Collision state: {colliState} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
+      Base.Logger.LogMessage(Base.SetColor($"SpawnBumper: Zone: {Base.ActiveLevel} - Character: {targetPlayer.playerType} - Player Action: {playerAction} - Ground Collision state: {colliState} - Player Position: {targetPlayer.transform.position.x} {targetPlayer.transform.position.y} {targetPlayer.transform.position.z}", Base.LightBlue));
       
       if (!targetPlayer.isActiveAndEnabled)
       {
@@ -189,48 +189,48 @@ namespace EffectPack
         return EffectResult.Unavailable;
       }
 
-      if ((playerState == OriPlayer.PlayerBase.EActionIndex.DIE) ||
-          (playerState == OriPlayer.PlayerBase.EActionIndex.DIE_SPIKE) ||
-          (playerState == OriPlayer.PlayerBase.EActionIndex.DIE_WATER))
+      if ((playerAction == OriPlayer.PlayerBase.EActionIndex.DIE) ||
+          (playerAction == OriPlayer.PlayerBase.EActionIndex.DIE_SPIKE) ||
+          (playerAction == OriPlayer.PlayerBase.EActionIndex.DIE_WATER))
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is dead", Base.LightBlue));
         return EffectResult.Retry;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.GOAL)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.GOAL)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in goal state", Base.LightBlue));
         return EffectResult.Unavailable;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.LVL_MODECUTIN)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.LVL_MODECUTIN)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in level cutscene state", Base.LightBlue));
         return EffectResult.Retry;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.CORPSELESS_WORLDMOVE_WARP_IN ||
-          playerState == OriPlayer.PlayerBase.EActionIndex.CORPSELESS_WORLDMOVE ||
-          playerState == OriPlayer.PlayerBase.EActionIndex.DIE_SELF)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.CORPSELESS_WORLDMOVE_WARP_IN ||
+          playerAction == OriPlayer.PlayerBase.EActionIndex.CORPSELESS_WORLDMOVE ||
+          playerAction == OriPlayer.PlayerBase.EActionIndex.DIE_SELF)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in co-op death state", Base.LightBlue));
         return EffectResult.Retry;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.IN_PIPE || playerState == OriPlayer.PlayerBase.EActionIndex.IN_PIPE_END)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.IN_PIPE || playerAction == OriPlayer.PlayerBase.EActionIndex.IN_PIPE_END)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in pipe", Base.LightBlue));
         return EffectResult.Retry;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.WARP_ST_FLYING)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.WARP_ST_FLYING)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in a unique gimmick state", Base.LightBlue));
         return EffectResult.Retry;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_START ||
-          playerState == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_LOOP ||
-          playerState == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_END)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_START ||
+          playerAction == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_LOOP ||
+          playerAction == OriPlayer.PlayerBase.EActionIndex.PF1_ENERGY_FIELD_EVENT_END)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in PF1 energy field state", Base.LightBlue));
         return EffectResult.Retry;
       }
-      else if (playerState == OriPlayer.PlayerBase.EActionIndex.GI_AIR_FLOW)
+      else if (playerAction == OriPlayer.PlayerBase.EActionIndex.GI_AIR_FLOW)
       {
         Base.Logger.LogMessage(Base.SetColor("SpawnBumper: Failed - Player is in EF air flow state", Base.LightBlue));
         return EffectResult.Retry;

@@ -264,8 +264,8 @@ namespace EffectPack
         /// </summary>
         public static EffectResult Player2DCreate(PlayerBase player)
         {
-            EnemyNormalBase[] objSet = UnityEngine.Object.FindObjectsByType<EneAmidakujiMech>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            EnemyNormalBase[] enemies = UnityEngine.Object.FindObjectsByType<EneAmidakujiMech>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -276,8 +276,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneCaterpillarMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneCaterpillarMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -286,8 +286,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneScorpionMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneScorpionMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -296,8 +296,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneBarrelThrower>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneBarrelThrower>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -306,8 +306,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneCrawlton>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneCrawlton>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -316,8 +316,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneEggRobo01>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneEggRobo01>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -327,8 +327,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneFlyThorn02>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneFlyThorn02>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -337,8 +337,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneFlyThorn03>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneFlyThorn03>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -347,8 +347,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneFlyThorn>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneFlyThorn>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -357,8 +357,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneJellyfishMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneJellyfishMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -367,8 +367,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneKangaclanga>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneKangaclanga>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -377,8 +377,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneMantisMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneMantisMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -387,8 +387,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EnePiranhaMecha02>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EnePiranhaMecha02>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -397,8 +397,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneBatBrain>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneBatBrain>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -407,8 +407,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneGanigani>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneGanigani>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
@@ -417,8 +417,8 @@ namespace EffectPack
                 }
             }
 
-            objSet = UnityEngine.Object.FindObjectsByType<EneWatermelonMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            foreach (var enemy in objSet)
+            enemies = UnityEngine.Object.FindObjectsByType<EneWatermelonMecha>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            foreach (var enemy in enemies)
             {
                 if (!enemy.IsDead())
                 {
